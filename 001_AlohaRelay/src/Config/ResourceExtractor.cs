@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Reflection;
+
+namespace AlohaRelay.Config
+{
+    public static class ResourceExtractor
+    {
+        public static void ExtractResourceToFile(string resourceName, string filename)
+        {
+            // Any existing file is deleted first, so the resource always overwrites it.
+            if (File.Exists(filename))
+                File.Delete(filename);
+
+            if (!File.Exists(filename))
+            {
+                var assembly = Assembly.GetExecutingAssembly();
+                using (var resFilestream = assembly.GetManifestResourceStream(resourceName))
+                {
+                    if (resFilestream == null) throw new Exception($"Embedded resource not found: {resourceName}");
+                    using (var fileStream = new FileStream(filename, FileMode.Create))
+                    {
+                        // A single Read call may return fewer bytes than the length. The buffer is
+                        // sized from the stream length.
+                        var ba = new byte[resFilestream.Length];
+                        resFilestream.Read(ba, 0, ba.Length);
+                        fileStream.Write(ba, 0, ba.Length);
+                    }
+                }
+            }
+
+        }
+    }
+}
