@@ -16,7 +16,7 @@ namespace DaldeLin.Integrations.TimeZones.TimeZones
 
                 //Check time zone name key and try to get the timezone info object
                 if (TimeZoneNameIsCorrect(timeZoneName, timeZoneKind) 
-                    && TZConvert.TryGetTimeZoneInfo(timeZoneName, out TimeZoneInfo timeZoneInfo))
+                    && TZConvert.TryGetTimeZoneInfo(timeZoneKind == TimeZoneKind.Rails ? TZConvert.RailsToIana(timeZoneName) : timeZoneName, out TimeZoneInfo timeZoneInfo))
                 {
                     return TimeZoneInfo.ConvertTimeFromUtc(utcTime, timeZoneInfo);
                 }
@@ -36,7 +36,7 @@ namespace DaldeLin.Integrations.TimeZones.TimeZones
                 var unspecifiedTime = new DateTime(dateTime.Ticks, DateTimeKind.Unspecified);
 
                 if (TimeZoneNameIsCorrect(timeZoneName, timeZoneKind) 
-                    && TZConvert.TryGetTimeZoneInfo(timeZoneName, out TimeZoneInfo timeZoneInfo))
+                    && TZConvert.TryGetTimeZoneInfo(timeZoneKind == TimeZoneKind.Rails ? TZConvert.RailsToIana(timeZoneName) : timeZoneName, out TimeZoneInfo timeZoneInfo))
                 {
                     return TimeZoneInfo.ConvertTimeToUtc(unspecifiedTime, timeZoneInfo);
                 }

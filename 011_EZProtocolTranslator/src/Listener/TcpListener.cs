@@ -98,8 +98,8 @@ namespace EZProtocolTranslator.Listener
 
         private void OnClientConnect(IAsyncResult ar)
         {
-            // Sock is null after Dispose; an accept that completes then is ignored.
-            if (sock == null) { return; }
+            // Disposed is set before the socket closes; an accept that completes then is ignored.
+            if (sock == null || disposed) { return; }
 
             Socket handler;
             try

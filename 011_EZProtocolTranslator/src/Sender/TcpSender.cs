@@ -224,8 +224,8 @@ namespace EZProtocolTranslator.Sender
             bool blockingState = sock.Blocking;
             try
             {
-                sock.Blocking = true;
-                sock.Send(new byte[131072], 131072, SocketFlags.None);
+                sock.Blocking = false;
+                sock.Send(new byte[1], 0, SocketFlags.None);
             }
             catch (SocketException e)
             {
