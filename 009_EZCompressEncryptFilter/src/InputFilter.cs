@@ -6,7 +6,6 @@ namespace EZCompressEncryptFilter
 	using System.Xml;
 	using System.Xml.XPath;
 	using Microsoft.Web.Services2;
-	using Microsoft.Web.Services2.Security;
 
 	/// <summary>
 	/// Input SOAP filter processing compressed and/or encrypted messages.

@@ -1,7 +1,6 @@
 namespace EZCompressEncryptFilter
 {
 	using Microsoft.Web.Services2;
-	using Microsoft.Web.Services2.Security;
 	using Microsoft.Web.Services2.Attachments;
 	using System;
 	using System.Xml;

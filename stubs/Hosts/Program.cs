@@ -1,0 +1,34 @@
+// Stand-in hosts for running the relay here: the data collector and the controller.
+using System;
+using System.Threading;
+
+namespace Hosts
+{
+    public static class Program
+    {
+        /// <summary>
+        /// collector PORT KEY RESULT_IP CONTROLLER_ID
+        /// </summary>
+        public static int Main(string[] args)
+        {
+            IDisposable host;
+            switch (args.Length > 0 ? args[0] : string.Empty)
+            {
+                case "collector" when args.Length == 5:
+                    host = new DataCollector(int.Parse(args[1]), args[2], args[3], args[4]);
+                    break;
+                default:
+                    Console.Error.WriteLine("usage: Hosts collector PORT KEY RESULT_IP CONTROLLER_ID");
+                    return 2;
+            }
+            Console.WriteLine("Listening; press Ctrl+C to stop.");
+            using (host)
+            {
+                var stop = new ManualResetEvent(false);
+                Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
+                stop.WaitOne();
+            }
+            return 0;
+        }
+    }
+}
