@@ -176,7 +176,7 @@ namespace AlohaRelay
                 // send Network broadcast message
                 using (var client = new UdpClient())
                 {
-                    var ep = new IPEndPoint(IPAddress.Broadcast, 9050); // endpoint where server is listening
+                    var ep = AlohaRelay.Config.AlohaRelayConfiguration.Instance.DiscoveryTarget; // endpoint where server is listening
                     byte[] data = Encoding.ASCII.GetBytes("ezCSNetworkDiscoverXML.Answer me...");
                     
                     client.EnableBroadcast = true;

@@ -7,7 +7,7 @@ namespace Hosts
     public static class Program
     {
         /// <summary>
-        /// collector PORT KEY RESULT_IP CONTROLLER_ID
+        /// collector PORT KEY RESULT_IP CONTROLLER_ID, or controller FORWARD_PORT DISCOVERY_PORT STORE_ID
         /// </summary>
         public static int Main(string[] args)
         {
@@ -17,8 +17,11 @@ namespace Hosts
                 case "collector" when args.Length == 5:
                     host = new DataCollector(int.Parse(args[1]), args[2], args[3], args[4]);
                     break;
+                case "controller" when args.Length == 4:
+                    host = new Controller(int.Parse(args[1]), int.Parse(args[2]), args[3]);
+                    break;
                 default:
-                    Console.Error.WriteLine("usage: Hosts collector PORT KEY RESULT_IP CONTROLLER_ID");
+                    Console.Error.WriteLine("usage: Hosts collector PORT KEY RESULT_IP CONTROLLER_ID | controller FORWARD_PORT DISCOVERY_PORT STORE_ID");
                     return 2;
             }
             Console.WriteLine("Listening; press Ctrl+C to stop.");

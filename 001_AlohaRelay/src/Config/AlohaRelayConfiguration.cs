@@ -147,6 +147,13 @@ namespace AlohaRelay.Config
 
         public int MessageSize { get; private set; }
 
+        /// <summary>
+        /// Where network discovery sends its question and which pages tell the external IP; the app
+        /// config's appSettings DiscoveryTarget and ExternalIPSources (comma-separated) replace them.
+        /// </summary>
+        public IPEndPoint DiscoveryTarget { get; set; } = IPEndPoint.Parse(ConfigurationManager.AppSettings["DiscoveryTarget"] ?? "255.255.255.255:9050");
+        public string[] ExternalIPSources { get; set; } = (ConfigurationManager.AppSettings["ExternalIPSources"] ?? "http://ipinfo.io/ip,http://icanhazip.com/").Split(',');
+
         public bool IsInitiated { get; private set; }
 
         public static AlohaRelayConfiguration Instance
@@ -243,7 +250,7 @@ namespace AlohaRelay.Config
                 {
                     // This picks the backup with the latest write time. On a tie, the first one in
                     // directory order wins.
-                    var configFileName = $"{backupFolder}\\{backups.FirstOrDefault(b => b.LastWriteTime == backups.Max(bmax => bmax.LastWriteTime))?.Name}";
+                    var configFileName = Path.Combine(backupFolder, backups.FirstOrDefault(b => b.LastWriteTime == backups.Max(bmax => bmax.LastWriteTime))?.Name);
                     try
                     {
                         var jsonObject = JObject.Parse(File.ReadAllText(configFileName));
@@ -723,13 +730,13 @@ namespace AlohaRelay.Config
             WebClient wc = new WebClient();
 
             // The second service is tried only when the first returns nothing valid.
-            publicIP = GetExternalData(wc, @"http://ipinfo.io/ip", rex);
+            publicIP = GetExternalData(wc, ExternalIPSources[0], rex);
             if (!string.IsNullOrEmpty(publicIP))
             {
                 return publicIP;
             }
 
-            publicIP = GetExternalData(wc, @"http://icanhazip.com/", rex);
+            publicIP = GetExternalData(wc, ExternalIPSources.ElementAtOrDefault(1), rex);
             if (!string.IsNullOrEmpty(publicIP))
             {
                 return publicIP;

@@ -33,7 +33,7 @@ namespace AlohaRelay.Services
         {
             // Publishes the new file's folder rather than its path, so several files in one folder
             // give several identical messages.
-            EventAggregator.Publish(new DbfFilesInfo(Path.GetDirectoryName(eventArgs.FullPath)));
+            EventAggregator.Publish(new DbfFilesInfo(System.IO.Path.GetDirectoryName(eventArgs.FullPath)));
             _logger.Debug("New file creation noticed File name: {FileName}", eventArgs.Name);
         }
     }

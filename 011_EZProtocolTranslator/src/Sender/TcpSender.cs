@@ -109,6 +109,7 @@ namespace EZProtocolTranslator.Sender
                     // Cleared before BeginConnect so a success from an earlier attempt is not
                     // taken as this one.
                     connectionEstablished = false;
+                    connectingFinished.Reset();
                     // The socket is passed as state so the callback ends the connect on this exact
                     // socket even if sock is replaced later.
                     sock.BeginConnect(target, EndConnectCallback, sock);
@@ -210,11 +211,11 @@ namespace EZProtocolTranslator.Sender
                 return false;
             }
 
-            sock.Poll(1000, SelectMode.SelectRead);
+            // Readable with nothing to read means the peer has closed the connection.
+            var closedByPeer = sock.Poll(1000, SelectMode.SelectRead) && sock.Available == 0;
             sock.Poll(1000, SelectMode.SelectWrite);
             sock.Poll(1000, SelectMode.SelectError);
-            var availiable = sock.Available;
-            if (!sock.Connected)
+            if (closedByPeer || !sock.Connected)
             {
                 return false;
             }

@@ -9,7 +9,7 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using AlohaRelay.Model.Dbf.Data;
 using AlohaRelay.Model.Dbf.Dict;
-using AlohaRelay.Model.Messages.AliveMessage;
+using static AlohaRelay.Model.Messages.AliveMessage;
 using NLog;
 using Polly;
 
