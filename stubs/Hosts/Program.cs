@@ -7,7 +7,8 @@ namespace Hosts
     public static class Program
     {
         /// <summary>
-        /// collector PORT KEY RESULT_IP CONTROLLER_ID, or controller FORWARD_PORT DISCOVERY_PORT STORE_ID
+        /// collector PORT KEY RESULT_IP CONTROLLER_ID, controller FORWARD_PORT DISCOVERY_PORT STORE_ID, or
+        /// sql CONNECTION_STRING SCRIPT to run a T-SQL script through the SQL Server stand-in.
         /// </summary>
         public static int Main(string[] args)
         {
@@ -20,8 +21,17 @@ namespace Hosts
                 case "controller" when args.Length == 4:
                     host = new Controller(int.Parse(args[1]), int.Parse(args[2]), args[3]);
                     break;
+                case "sql" when args.Length == 3:
+                    using (var connection = new System.Data.SqlClient.SqlConnection(args[1]))
+                    {
+                        connection.Open();
+                        var command = connection.CreateCommand();
+                        command.CommandText = System.IO.File.ReadAllText(args[2]);
+                        command.ExecuteNonQuery();
+                    }
+                    return 0;
                 default:
-                    Console.Error.WriteLine("usage: Hosts collector PORT KEY RESULT_IP CONTROLLER_ID | controller FORWARD_PORT DISCOVERY_PORT STORE_ID");
+                    Console.Error.WriteLine("usage: Hosts collector PORT KEY RESULT_IP CONTROLLER_ID | controller FORWARD_PORT DISCOVERY_PORT STORE_ID | sql CONNECTION_STRING SCRIPT");
                     return 2;
             }
             Console.WriteLine("Listening; press Ctrl+C to stop.");

@@ -37,10 +37,9 @@ namespace DorriRen.Infrastructure.Services
                 var logsContainingSpyMessages = logsFromFile.Where(l => l.Contains("<SpyMessage")).ToList();
                 var models = SplitLogsValues(logsContainingSpyMessages);
 
-                // SplitLogsValues is lazy, so lines are parsed here during enumeration; a bad date
-                // or a line without '|' throws inside this try and the whole call returns an empty
-                // sequence.
-                return models.OrderBy(l => l.CreatedOn);
+                // SplitLogsValues is lazy, so lines are parsed here by ToList; a bad date or a line
+                // without '|' throws inside this try and the whole call returns an empty sequence.
+                return models.OrderBy(l => l.CreatedOn).ToList();
             }
             catch (Exception ex)
             {
