@@ -287,8 +287,7 @@ namespace EZProtocolTranslator.Sender
                 return false;
             }
 
-            // Same sequence as Connect, but the event is reset first and no Connected event is
-            // raised here.
+            // Same sequence as Connect, but no Connected event is raised here.
             lock (sockSyncRoot)
             {
                 try
