@@ -120,7 +120,7 @@ namespace EZCrypto
         {
             string outString;
             MemoryStream enc = Encrypt(System.Text.Encoding.UTF8.GetBytes(inString));
-            outString = System.Text.Encoding.UTF8.GetString(enc.ToArray());
+            outString = Convert.ToBase64String(enc.ToArray());
             return outString;
         }
         /// <summary>
@@ -167,7 +167,7 @@ namespace EZCrypto
         public string Decrypt(string inString)
         {
             string outString;
-            MemoryStream enc = Decrypt(System.Text.Encoding.UTF8.GetBytes(inString));
+            MemoryStream enc = Decrypt(Convert.FromBase64String(inString));
             outString = System.Text.Encoding.UTF8.GetString(enc.ToArray());
             return outString;
         }

@@ -54,6 +54,29 @@ namespace Libraries.Tests
         }
 
         [Fact]
+        public void TcpMessageLargerThanTheListenerBufferArrivesWholeAndInOrder()
+        {
+            var port = FreePort();
+            var data = new byte[1050000];
+            new Random(7).NextBytes(data);
+            var received = new System.IO.MemoryStream();
+            using var complete = new ManualResetEventSlim();
+            using var listener = new EZProtocolTranslator.Listener.TcpListener(port);
+            listener.PacketReceived += (message, from) =>
+            {
+                lock (received)
+                {
+                    received.Write(message);
+                    if (received.Length >= data.Length) complete.Set();
+                }
+            };
+            listener.StartListening();
+            Assert.True(new TcpSender().ConnectAndSend(new IPEndPoint(IPAddress.Loopback, port), data));
+            Assert.True(complete.Wait(10000), "not all received");
+            lock (received) Assert.Equal(data, received.ToArray());
+        }
+
+        [Fact]
         public void TcpSenderDeliversByConnectAndSendAndByConnectAndSendAtOnce()
         {
             var port = FreePort();

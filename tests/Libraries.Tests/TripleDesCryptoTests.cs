@@ -20,6 +20,14 @@ namespace Libraries.Tests
         }
 
         [Fact]
+        public void StringsRoundTrip()
+        {
+            var crypto = new TripleDesCrypto("secret-key");
+            const string text = "relay data that spans more than one block";
+            Assert.Equal(text, crypto.Decrypt(crypto.Encrypt(text)));
+        }
+
+        [Fact]
         public void FilesRoundTrip()
         {
             var dir = Directory.CreateTempSubdirectory().FullName;

@@ -19,11 +19,13 @@ namespace Log4NetExtensions.Tests
             public void Error(string message) => Errors.Add(message);
         }
 
-        private static string Appender(int port, int maxQueueCount) =>
+        private const string PatternLayout = "<layout type=\"log4net.Layout.PatternLayout\"><conversionPattern value=\"%level %message\" /></layout>";
+
+        private static string Appender(int port, int maxQueueCount, string layout = PatternLayout) =>
             "<appender name=\"test\" type=\"PrisaZa.Log4NetExtenstions.Appender.AsyncWebserviceAppender, PrisaZa.Log4NetExtenstions\">" +
             "<serviceConnectionString value=\"http://127.0.0.1:" + port + "/;zip;encrypt;minsize=1024;key=log-key\" />" +
             "<commandText value=\"[Log].[Write] @LogMessage\" /><maxQueueCount value=\"" + maxQueueCount + "\" />" +
-            "<layout type=\"log4net.Layout.PatternLayout\"><conversionPattern value=\"%level %message\" /></layout></appender>";
+            layout + "</appender>";
 
         [Fact]
         public void TheRenderedMessageReachesTheDataCollectorAsLogMessage()
@@ -38,6 +40,26 @@ namespace Log4NetExtensions.Tests
                 Assert.True(SpinWait.SpinUntil(() => { lock (executed) return executed.Count > 0; }, 10000));
             }
             Assert.Equal("EXEC [Log].[Write] @LogMessage" + Environment.NewLine + "  @LogMessage = ERROR disk full", executed.Single());
+        }
+
+        [Fact]
+        public void AnEventTheLayoutCannotRenderGoesToTheErrorHandlerAndTheNextIsSent()
+        {
+            var port = Log4NetHost.FreePort();
+            var executed = new List<string>();
+            var handler = new RecordingErrorHandler();
+            using (var collector = new DataCollector(port, "log-key", "127.0.0.1", "C1"))
+            {
+                collector.Executed += text => { lock (executed) executed.Add(text); };
+                var repository = Log4NetHost.Configure(Appender(port, 250,
+                    "<layout type=\"PrisaZa.Log4NetExtenstions.Layout.XmlAlertLayout, PrisaZa.Log4NetExtenstions\" />"), out var log);
+                repository.GetAppenders().OfType<AsyncWebserviceAppender>().Single().ErrorHandler = handler;
+                log.Error("disk full");
+                log.Error("<event><alert source=\"disk\" /></event>");
+                Assert.True(SpinWait.SpinUntil(() => { lock (executed) return executed.Count > 0; }, 10000));
+            }
+            Assert.Equal(new[] { "Unable to render message." }, handler.Errors);
+            Assert.Contains("source=\"disk\"", executed.Single());
         }
 
         [Fact]

@@ -174,9 +174,11 @@ namespace EZProtocolTranslator.Listener
                     {
                         Logger.Trace("Received message: " + Encoding.ASCII.GetString(buffer));
                     }
+                    // Hand on this chunk before the next receive is posted: a receive that completes
+                    // inline would otherwise deliver the later chunk first.
+                    HandlePacketReceive(buffer, (IPEndPoint)clientEndPoint);
                     //tail-recursion waiting for the other data
                     WaitForData(state.Socket);
-                    HandlePacketReceive(buffer, (IPEndPoint)clientEndPoint);
                 }
                 else
                 {

@@ -30,7 +30,18 @@ namespace PrisaZa.Log4NetExtenstions.Appender
                 LoggingEvent e;
                 if (_queue.TryDequeue(out e))
                 {
-                    Send(RenderLoggingEvent(e));
+                    string message;
+                    try
+                    {
+                        message = RenderLoggingEvent(e);
+                    }
+                    catch (Exception ex)
+                    {
+                        // As with Send, a failed render goes to the ErrorHandler and the next event goes on.
+                        ErrorHandler.Error("Unable to render message.", ex, ErrorCode.GenericFailure);
+                        continue;
+                    }
+                    Send(message);
                 }
             }
         }
