@@ -64,8 +64,15 @@ namespace AlohaRelay
             {
                 var gndReady = new AutoResetEvent(false);
                 _gndManager = new GNDManager();
-                _gndManager.Init(gndReady);
-                StartWorker(() => WaitAndRun(gndReady, _gndManager.HandleNewFilesEvent));
+                try
+                {
+                    _gndManager.Init(gndReady);
+                    StartWorker(() => WaitAndRun(gndReady, _gndManager.HandleNewFilesEvent));
+                }
+                catch (ApplicationException ex)
+                {
+                    _logger.Error(ex, "GND files are not read");
+                }
             }
 
             if (Config.NetworkDiscoveryEnabled)

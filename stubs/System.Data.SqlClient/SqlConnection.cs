@@ -2,11 +2,14 @@
 // (Microsoft.Data.Sqlite). The connection string is SQLite's ("Data Source=file.db"); a schema that the
 // T-SQL names, such as [IN], is the database file IN.db beside it, attached on first use. GETDATE,
 // GETUTCDATE and DATEDIFF are supplied; GO separates batches; CREATE SCHEMA, IDENTITY(1,1) and (MAX)
-// are read as SQLite understands them.
+// are read as SQLite understands them. Connections opened in one ambient TransactionScope share one SQLite
+// connection and transaction, committed when the scope completes and otherwise rolled back.
+using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Transactions;
 using Microsoft.Data.Sqlite;
 
 namespace System.Data.SqlClient
@@ -14,7 +17,9 @@ namespace System.Data.SqlClient
     public class SqlConnection : DbConnection
     {
         private static readonly Regex Schema = new Regex(@"CREATE\s+SCHEMA\s+\[?(\w+)\]?|\[(\w+)\]\.", RegexOptions.IgnoreCase);
-        private readonly SqliteConnection connection;
+        private static readonly Dictionary<Transaction, ScopeConnection> Scopes = new Dictionary<Transaction, ScopeConnection>();
+        private SqliteConnection connection;
+        private ScopeConnection scope;
 
         public SqlConnection(string connectionString)
         {
@@ -37,9 +42,43 @@ namespace System.Data.SqlClient
 
         public override void ChangeDatabase(string databaseName) => connection.ChangeDatabase(databaseName);
 
-        public override void Close() => connection.Close();
+        public override void Close()
+        {
+            if (scope == null)
+            {
+                connection.Close();
+            }
+        }
 
         public override void Open()
+        {
+            var ambient = Transaction.Current;
+            if (ambient == null)
+            {
+                OpenWithFunctions();
+                return;
+            }
+            lock (Scopes)
+            {
+                if (!Scopes.TryGetValue(ambient, out scope))
+                {
+                    OpenWithFunctions();
+                    scope = new ScopeConnection(connection);
+                    ambient.EnlistVolatile(scope, EnlistmentOptions.None);
+                    ambient.TransactionCompleted += (sender, e) => { lock (Scopes) Scopes.Remove(ambient); };
+                    Scopes.Add(ambient, scope);
+                }
+            }
+            connection = scope.Connection;
+        }
+
+        /// <summary>
+        /// The scope's SQLite transaction, begun by its first command once that command's schemas are
+        /// attached (SQLite attaches no database inside a transaction); null outside a scope.
+        /// </summary>
+        internal SqliteTransaction ScopeTransaction() => scope == null ? null : scope.Transaction ??= connection.BeginTransaction();
+
+        private void OpenWithFunctions()
         {
             connection.Open();
             connection.CreateFunction("GETDATE", () => DateTime.Now);
@@ -65,7 +104,7 @@ namespace System.Data.SqlClient
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && scope == null)
             {
                 connection.Dispose();
             }
@@ -75,7 +114,7 @@ namespace System.Data.SqlClient
         /// <summary>Attaches the database file of each schema the T-SQL names that is not attached yet.</summary>
         internal void AttachSchemas(string sql)
         {
-            var attached = new SqliteCommand("PRAGMA database_list", connection);
+            var attached = new SqliteCommand("PRAGMA database_list", connection, scope?.Transaction);
             var names = new System.Collections.Generic.List<string>();
             using (var reader = attached.ExecuteReader())
             {
@@ -95,6 +134,41 @@ namespace System.Data.SqlClient
                     names.Add(schema);
                 }
             }
+        }
+    }
+
+    /// <summary>One ambient transaction's SQLite connection, ended with the transaction.</summary>
+    internal sealed class ScopeConnection : IEnlistmentNotification
+    {
+        public ScopeConnection(SqliteConnection connection)
+        {
+            Connection = connection;
+        }
+
+        public SqliteConnection Connection { get; }
+
+        public SqliteTransaction Transaction { get; set; }
+
+        public void Prepare(PreparingEnlistment preparingEnlistment) => preparingEnlistment.Prepared();
+
+        public void Commit(Enlistment enlistment)
+        {
+            Transaction?.Commit();
+            End(enlistment);
+        }
+
+        public void Rollback(Enlistment enlistment)
+        {
+            Transaction?.Rollback();
+            End(enlistment);
+        }
+
+        public void InDoubt(Enlistment enlistment) => Rollback(enlistment);
+
+        private void End(Enlistment enlistment)
+        {
+            Connection.Dispose();
+            enlistment.Done();
         }
     }
 
@@ -124,6 +198,7 @@ namespace System.Data.SqlClient
             set
             {
                 owner.AttachSchemas(value);
+                command.Transaction = owner.ScopeTransaction();
                 command.CommandText = Dialect.Aggregate(value, (sql, rule) => rule.Pattern.Replace(sql, rule.Replacement));
             }
         }

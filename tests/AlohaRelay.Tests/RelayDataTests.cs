@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Xml;
+using System.Xml.Linq;
 using AlohaRelay.Config;
 using AlohaRelay.Model.Dbf.Data;
 using AlohaRelay.Model.Messages;
@@ -81,6 +82,21 @@ namespace AlohaRelay.Tests
             {
                 manager.Dispose();
             }
+        }
+
+        [Fact]
+        public void TheAliveMessageCarriesTheLatestGndReadsLogsOnly()
+        {
+            var root = DbfFixtures.CreateDbfFolder();
+            DbfFixtures.RestartConfiguration("{}", root);
+            var day = Path.Combine(root, DbfFixtures.BusinessDate.ToString("yyyyMMdd"));
+            var database = new GNDDatabase(new GNDFileExtractor(), false);
+            Assert.True(database.ReadData(day));
+            Assert.True(database.ReadData(day));
+
+            AliveMessage.Version = AliveMessage.ServiceName = "test";
+            var gndLog = ((XElement)new AliveMessage().ToXml()).Element("GNDLog");
+            Assert.Equal("GChkInfo.dbf 2 Available;", (string)gndLog.Attribute("GChkInfoLog"));
         }
 
         [Fact]

@@ -101,6 +101,17 @@ namespace AlohaRelay.Tests
         }
 
         [Fact]
+        public void WithoutTheDbfFolderVariableTheRelayStillSendsAliveMessages()
+        {
+            var forwardPort = DbfFixtures.FreePort();
+            DbfFixtures.RestartConfiguration($"{{ \"forwardPort\": {forwardPort}, \"recipientIpAddress\": \"127.0.0.1\", \"readGNDFiles\": true, \"networkDiscoveryEnabled\": false, \"supportSystemStatusExchange\": false, \"readDictionaryFiles\": false }}");
+            using var controller = new Receiver(forwardPort);
+            using var relay = new Relay();
+            relay.Start();
+            Assert.True(controller.WaitFor("<AliveMessage", 1));
+        }
+
+        [Fact]
         public void AFullQueueDropsMessagesAndARefusedSendIsRetried()
         {
             var forwardPort = DbfFixtures.FreePort();

@@ -130,6 +130,18 @@ namespace DorriRen.Tests
         }
 
         [Fact]
+        public async Task StoreLogsInDatabaseWhoseLaterBatchFailsLeavesNoRows()
+        {
+            CreateDatabase();
+            var logs = Enumerable.Range(1, 450).Select(i => new LogModel(i, "localhost", "log " + i, Noon)).ToList();
+            logs[449].Source = null;
+
+            await Processor().StoreLogsInDatabase(logs);
+
+            Assert.Empty(StoredRows());
+        }
+
+        [Fact]
         public async Task TheDatabaseUtcOffsetComesThroughTheStandIn()
         {
             var expected = (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes;

@@ -117,6 +117,8 @@ namespace AlohaRelay.Services.GNDService
         public bool ReadData(string sourcePath)
         {
             bool result = true;
+            // The alive message reports the latest read only.
+            GndLogMessage.ClearLogs();
             try
             {
                 // All export files are copied before any table is read. An exception here skips
