@@ -70,6 +70,8 @@ namespace EZProtocolTranslator.Listener
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            // Set before Shutdown, which completes the pending accept, so OnClientConnect sees it.
+            disposed = true;
             // Errors from Shutdown and Disconnect are only logged, so base.Dispose always runs.
             try
             {
@@ -113,7 +115,8 @@ namespace EZProtocolTranslator.Listener
             catch (Exception ex)
             {
                 Logger.Error(string.Format("Could finish listening message:. Details: {0}", ex.Message));
-                throw;
+                // An accept ended by a Dispose that began after the check above is not an error.
+                if (!disposed) throw;
             }
 
             try
@@ -124,7 +127,7 @@ namespace EZProtocolTranslator.Listener
             catch (Exception ex)
             {
                 Logger.Error(string.Format("Could not start listening on port {0}. Details: {1}", Port, ex.Message));
-                throw;
+                if (!disposed) throw;
             }
         }
 
