@@ -61,10 +61,19 @@ namespace DalraNo
         {
             while (true)
             {
-                // Status is cached by ServiceController, so without Refresh every report would
-                // repeat the first value read.
-                _serviceController.Refresh();
-                _serviceStatusWorker.ReportProgress(0, _serviceController.Status);
+                try
+                {
+                    // Status is cached by ServiceController, so without Refresh every report would
+                    // repeat the first value read.
+                    _serviceController.Refresh();
+                    _serviceStatusWorker.ReportProgress(0, _serviceController.Status);
+                }
+                catch (InvalidOperationException)
+                {
+                    // A service that is not installed, or a failed query, shows as Unknown and
+                    // polling goes on.
+                    _serviceStatusWorker.ReportProgress(0, null);
+                }
                 Thread.Sleep(StatusCheckingIntervalMilliseconds);
             }
         }
@@ -98,12 +107,12 @@ namespace DalraNo
 
         /// <summary>
         /// Every sidebar item is expected to be a NavigationButton with a link; any other item, or
-        /// a cleared selection, makes the cast yield null.
+        /// a cleared selection, leaves the current page as it is.
         /// </summary>
         private void Sidebar_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var navigationButton = sidebar.SelectedItem as NavigationButton;
-            navigationframe.Navigate(navigationButton.NavigationLink);
+            if (sidebar.SelectedItem is NavigationButton navigationButton)
+                navigationframe.Navigate(navigationButton.NavigationLink);
         }
 
         /// <summary>
@@ -118,7 +127,7 @@ namespace DalraNo
             }
             catch (Exception ex)
             {
-                MessageBox.Show($"{ex.Message}\n{ex.InnerException.Message}", "Error",
+                MessageBox.Show($"{ex.Message}\n{ex.InnerException?.Message}", "Error",
                     MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
@@ -131,7 +140,7 @@ namespace DalraNo
             }
             catch (Exception ex)
             {
-                MessageBox.Show($"{ex.Message}\n{ex.InnerException.Message}", "Error",
+                MessageBox.Show($"{ex.Message}\n{ex.InnerException?.Message}", "Error",
                     MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }

@@ -98,8 +98,8 @@ namespace EZCrypto
         }
         public void Encrypt(string inFilePath, string outFilePath)
         {
-            FileStream fin = new FileStream(inFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            FileStream fout = new FileStream(outFilePath, FileMode.Create, FileAccess.Write, FileShare.Read);
+            using FileStream fin = new FileStream(inFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            using FileStream fout = new FileStream(outFilePath, FileMode.Create, FileAccess.Write, FileShare.Read);
             byte[] bin = new byte[100];
             long rdlen = 0;
             long totlen = fin.Length;
@@ -146,8 +146,8 @@ namespace EZCrypto
         }
         public void Decrypt(string inFilePath, string outFilePath)
         {
-            FileStream fin = new FileStream(inFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            FileStream fout = new FileStream(outFilePath, FileMode.Create, FileAccess.Write, FileShare.Read);
+            using FileStream fin = new FileStream(inFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            using FileStream fout = new FileStream(outFilePath, FileMode.Create, FileAccess.Write, FileShare.Read);
             byte[] bin = new byte[100];
             long rdlen = 0;
             long totlen = fin.Length;

@@ -62,6 +62,8 @@ namespace AlohaRelay.Tests
                 Assert.True(ready.WaitOne(0));
 
                 var checks = Collect(manager.HandleNewFilesEvent).Cast<GNDData>().ToList();
+                // A second wake-up for the same folder finds the queue empty and reads nothing.
+                Assert.Empty(Collect(manager.HandleNewFilesEvent));
 
                 Assert.Equal(new[] { 1001.0, 1002.0 }, checks.Select(c => c.Checkid));
                 Assert.Equal(new[] { false, true }, checks.Select(c => c.IsSynchRequired()));
@@ -115,9 +117,35 @@ namespace AlohaRelay.Tests
             File.WriteAllText(Path.Combine(backups, "old.json"), "{ \"forwardPort\": 1111 }");
             File.SetLastWriteTime(Path.Combine(backups, "old.json"), DateTime.Now.AddDays(-1));
             File.WriteAllText(Path.Combine(backups, "new.json"), "{ \"forwardPort\": 2222 }");
-            typeof(AlohaRelayConfiguration).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            var instance = typeof(AlohaRelayConfiguration).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            instance.SetValue(null, null);
             Assert.Equal(2222, AlohaRelayConfiguration.Instance.ForwardPort);
             Assert.Contains("2222", File.ReadAllText(Path.Combine(baseDirectory, "Configuration.json")));
+
+            // A Configuration.json that does not parse falls back to the newest backup as well.
+            File.WriteAllText(Path.Combine(baseDirectory, "Configuration.json"), "{ \"forwardPort\": ");
+            File.WriteAllText(Path.Combine(backups, "new.json"), "{ \"forwardPort\": 3333 }");
+            instance.SetValue(null, null);
+            Assert.Equal(3333, AlohaRelayConfiguration.Instance.ForwardPort);
+
+            // A thread that finds the instance published reads it whole, though the start is not over.
+            instance.SetValue(null, null);
+            string seen = null;
+            using var spinning = new ManualResetEventSlim();
+            var reader = new Thread(() =>
+            {
+                instance.GetValue(null);
+                spinning.Set();
+                while (instance.GetValue(null) == null)
+                {
+                }
+                seen = AlohaRelayConfiguration.Instance.DbfDirEnvVarName;
+            });
+            reader.Start();
+            spinning.Wait();
+            Assert.Equal("IBERDIR", AlohaRelayConfiguration.Instance.DbfDirEnvVarName);
+            reader.Join();
+            Assert.Equal("IBERDIR", seen);
         }
 
         internal static void LoadTargets(string url)

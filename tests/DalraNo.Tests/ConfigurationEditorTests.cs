@@ -66,6 +66,14 @@ namespace DalraNo.Tests
             Assert.Equal("sp", Settings.outputPort);
             Assert.False(Settings.isTcpSelected);
             Assert.True(main.WarningVisibility);
+            // The radio group then unchecks TCP; serial stays chosen.
+            main.OutputPage.IsTcpSelected = false;
+            Assert.Equal(("sp", true), (Settings.outputPort, Settings.isSpSelected));
+            // Pages that change a setting and change it back leave the warning to the pages that still differ.
+            main.GeneralPage.SnifferMode = !main.GeneralPage.SnifferMode;
+            main.GeneralPage.SnifferMode = !main.GeneralPage.SnifferMode;
+            main.GndPage.GndRetrieveFilesPastDays = 0;
+            Assert.True(main.WarningVisibility);
 
             ConfigurationManager.DiscardChanges();
             Assert.Equal((100, "tcp", true, false), (Settings.messageSize, Settings.outputPort, Settings.isTcpSelected, Settings.isSpSelected));

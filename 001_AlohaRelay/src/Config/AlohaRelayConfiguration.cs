@@ -162,9 +162,7 @@ namespace AlohaRelay.Config
         }
 
         /// <summary>
-        /// Init runs on every call that finds _instance null, including calls that reuse an
-        /// instance another thread just made. So the files can be read more than once during a
-        /// startup race.
+        /// The instance is published only after Init, so no thread sees it half loaded.
         /// </summary>
         private static AlohaRelayConfiguration GetInstance()
         {
@@ -178,9 +176,12 @@ namespace AlohaRelay.Config
                 // within the synchronized block check again
                 // that this Singleton hasn't been yet created.
                 if (_instance == null)
-                    _instance = new AlohaRelayConfiguration();
+                {
+                    var instance = new AlohaRelayConfiguration();
+                    instance.Init();
+                    _instance = instance;
+                }
 
-                _instance.Init();
                 return _instance;
             }
         }
@@ -231,6 +232,7 @@ namespace AlohaRelay.Config
             if (!string.IsNullOrEmpty(configJson))
             {
 
+                bool loaded = false;
                 if (File.Exists(configJson))
                 {
                     string readText = File.ReadAllText(configJson);
@@ -238,15 +240,16 @@ namespace AlohaRelay.Config
                     {
                         var jsonObject = JObject.Parse(readText);
                         LoadJson(jsonObject);
+                        loaded = true;
                     }
                     catch (Exception ex)
                     {
-                        // A corrupt Configuration.json is only logged. Properties keep their
-                        // initializers, not the JSON defaults, and the backup is not tried.
+                        // A corrupt Configuration.json is logged, then the backup or the default
+                        // is tried as if the file were missing.
                         logger.Error($"Unable to read config file. {ex.Message}");
                     }
                 }
-                else if (Directory.Exists(backupFolder) && backups.Any())
+                if (!loaded && Directory.Exists(backupFolder) && backups.Any())
                 {
                     // This picks the backup with the latest write time. On a tie, the first one in
                     // directory order wins.
@@ -265,7 +268,7 @@ namespace AlohaRelay.Config
                         logger.Error($"Unable to read backup of config file. {ex.Message}");
                     }
                 }
-                else
+                else if (!loaded)
                 {
                     try
                     {
@@ -463,10 +466,17 @@ namespace AlohaRelay.Config
                 else
                 {
                     // Anything that isn't an IP literal is resolved through DNS. A lookup failure
-                    // throws and skips every setting after this one.
-                    var hostEntry = Dns.GetHostEntry(recipientIpAddress.ToString());
-                    if (hostEntry.AddressList.Length > 0)
-                        DirectTarget = new IPEndPoint(hostEntry.AddressList[0], ForwardPort);
+                    // is logged and leaves DirectTarget unset; the settings after it still load.
+                    try
+                    {
+                        var hostEntry = Dns.GetHostEntry(recipientIpAddress.ToString());
+                        if (hostEntry.AddressList.Length > 0)
+                            DirectTarget = new IPEndPoint(hostEntry.AddressList[0], ForwardPort);
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.Error($"Unable to resolve recipient {recipientIpAddress}. {ex.Message}");
+                    }
                 }
             }
 
@@ -727,7 +737,7 @@ namespace AlohaRelay.Config
             System.Configuration.RegexStringValidator rex = new System.Configuration.RegexStringValidator(@"^(?:[0-9]{1,3}\.){3}[0-9]{1,3}$");
             string publicIP = string.Empty;
 
-            WebClient wc = new WebClient();
+            using WebClient wc = new WebClient();
 
             // The second service is tried only when the first returns nothing valid.
             publicIP = GetExternalData(wc, ExternalIPSources[0], rex);

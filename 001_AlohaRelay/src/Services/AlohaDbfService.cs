@@ -38,10 +38,10 @@ namespace AlohaRelay.Services
 
             _itemsPerMessage = AlohaRelayConfiguration.Instance.MessageSize;
 
-            SubscribeForNewFiles();
-            // This event is assigned after subscribing, so a notification arriving in between
-            // would call Set on null.
+            // The event is assigned before subscribing, so a notification arriving at once finds
+            // it set.
             _handleNewFilesEvent = dbfSynchronizerReady;
+            SubscribeForNewFiles();
 
             var dictionaryDirectoryPath = Environment.GetEnvironmentVariable(AlohaRelayConfiguration.Instance.DbfDirEnvVarName);
 

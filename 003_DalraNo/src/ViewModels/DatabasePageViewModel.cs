@@ -59,9 +59,8 @@ namespace DalraNo.ViewModels
 
         /// <summary>
         /// Compares only the four settings this page owns against their loaded values and
-        /// broadcasts whether any differ. The result covers this page alone, so returning a value
-        /// on the General page to its original reports no unsaved changes even if a setting here
-        /// still differs.
+        /// broadcasts whether any differ. The result covers this page alone; the main view model
+        /// keeps the warning while a setting on another page still differs.
         /// </summary>
         private static void CheckForUnsavedChanges()
         {

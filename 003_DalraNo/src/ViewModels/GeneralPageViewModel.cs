@@ -169,7 +169,7 @@ namespace DalraNo.ViewModels
         /// <summary>
         /// Must list every property this page exposes; a setting left out of the comparison would
         /// never raise the unsaved flag. As on the Database page, the verdict reflects only these
-        /// settings and overwrites any flag raised by another page.
+        /// settings, and the main view model combines it with the other pages'.
         /// </summary>
         private static void CheckForUnsavedChanges()
         {

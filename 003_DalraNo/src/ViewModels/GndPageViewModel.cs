@@ -73,8 +73,8 @@ namespace DalraNo.ViewModels
                 Mediator.Instance.NotifyColleagues(UnsavedChanges, true);
                 return;
             }
-            // Sending false here can clear the warning even when another page still holds an
-            // unsaved change, because each page checks only its own fields.
+            // False speaks for this page only; the warning stays while another page holds an
+            // unsaved change.
             Mediator.Instance.NotifyColleagues(UnsavedChanges, false);
         }
     }

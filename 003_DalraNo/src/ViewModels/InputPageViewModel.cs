@@ -25,7 +25,7 @@ namespace DalraNo.ViewModels
 
         /// <summary>
         /// Only the listen port is compared, so a false result here reports this page alone as
-        /// unchanged and may hide edits made on other pages.
+        /// unchanged; the main view model keeps the warning while another page differs.
         /// </summary>
         private static void CheckForUnsavedChanges()
         {

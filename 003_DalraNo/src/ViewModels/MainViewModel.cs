@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -19,6 +20,8 @@ namespace DalraNo.ViewModels
         private const string WarningIconResourcePath = "pack://application:,,,/DalraNo;component/Resources/warning_icon.png";
         
         private readonly string _templatesDirectoryPath;
+        private readonly HashSet<ObservableObject> _pagesWithUnsavedChanges = new();
+        private ObservableObject? _changedPage;
         
         public Frame? NavigationFrame { get; set; }
 
@@ -36,8 +39,14 @@ namespace DalraNo.ViewModels
             LoadConfigButtonCommand = new DelegateCommand(() => { OnLoadConfigurationButtonClick(); });
             LoadTemplateCommand = new ParameterCommand<string>(OnLoadTemplateMenuItemClicked);
             // Every page's change check reaches the warning through this handler; the cast assumes
-            // the message payload is always a bool.
-            Mediator.Instance.Register(o => WarningVisibility = (bool)o, ViewModelMessages.UnsavedChanges);
+            // the message payload is always a bool. A page judges only its own settings, so the
+            // verdict is kept for the page whose setter just ran and the warning shows while any
+            // page differs; a message with no page behind it (load, save, discard) clears them all.
+            foreach (var page in new ObservableObject[] { InputPage, OutputPage, GeneralPage, DatabasePage, GndPage })
+            {
+                page.PropertyChanged += (sender, _) => _changedPage = (ObservableObject?)sender;
+            }
+            Mediator.Instance.Register(o => WarningVisibility = AnyPageUnsaved((bool)o), ViewModelMessages.UnsavedChanges);
         }
 
         public InputPageViewModel InputPage { get; }
@@ -61,6 +70,18 @@ namespace DalraNo.ViewModels
                     OnPropertyChanged();
                 }
             }
+        }
+
+        private bool AnyPageUnsaved(bool unsaved)
+        {
+            if (_changedPage == null)
+                _pagesWithUnsavedChanges.Clear();
+            else if (unsaved)
+                _pagesWithUnsavedChanges.Add(_changedPage);
+            else
+                _pagesWithUnsavedChanges.Remove(_changedPage);
+            _changedPage = null;
+            return _pagesWithUnsavedChanges.Count > 0;
         }
 
         /// <summary>

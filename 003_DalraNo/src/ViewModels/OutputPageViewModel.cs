@@ -47,8 +47,8 @@ namespace DalraNo.ViewModels
         public bool IsTcpSelected
         {
             get => ConfigurationProperties.Default.isTcpSelected;
-            // Any set, including false, goes through SetOutputPortValue, which clears the other
-            // option and records "tcp" as the output port.
+            // Choosing goes through SetOutputPortValue, which clears the other option and records
+            // "tcp" as the output port; the false a radio group pushes changes nothing.
             set => SetOutputPortValue(value, TcpPortNameValue);
         }
 
@@ -191,11 +191,16 @@ namespace DalraNo.ViewModels
         }
 
         /// <summary>
-        /// Sets the chosen flag and always clears the other, then stores source as outputPort even
-        /// when value is false, so unchecking TCP still leaves "tcp" recorded.
+        /// Sets the chosen flag, clears the other and stores source as outputPort. A false is the
+        /// radio group unchecking the option the user left, whose choice is already recorded.
         /// </summary>
         private void SetOutputPortValue(bool value, string source)
         {
+            if (!value)
+            {
+                return;
+            }
+
             if (source == TcpPortNameValue)
             {
                 ConfigurationProperties.Default.isTcpSelected = value;

@@ -76,8 +76,7 @@ namespace AlohaRelay.Services.DbfReader
         /// <param name="fileName">File to copy</param>
         public void CopyFileIfNotExist(string fileName)
         {
-            // The parent of _sourceBasePath is checked, not the folder itself.
-            if (!Directory.Exists(Path.GetDirectoryName(_sourceBasePath)))
+            if (!Directory.Exists(_sourceBasePath))
             {
                 return;
             }

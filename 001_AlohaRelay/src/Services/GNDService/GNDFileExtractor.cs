@@ -89,9 +89,7 @@ namespace AlohaRelay.Services.GNDService
         /// <param name="fileName">File to copy</param>
         public void CopyFileIfNotExist(string sourcePath, string fileName)
         {
-            // Only the parent of sourcePath is checked for existence. A missing sourcePath itself
-            // still fails later in GetFiles.
-            if (!Directory.Exists(Path.GetDirectoryName(sourcePath)))
+            if (!Directory.Exists(sourcePath))
             {
                 return;
             }

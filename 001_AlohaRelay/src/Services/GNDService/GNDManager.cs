@@ -151,8 +151,8 @@ namespace AlohaRelay.Services.GNDService
         /// </summary>
         public void HandleNewFilesEvent()
         {
-            // Dequeue is called without a count check. Each Set must match one queued path.
-            if (GNDDatabase.ReadData(pathsQueue.Dequeue()))
+            // A wake-up with nothing queued, such as a second Set for one path, reads nothing.
+            if (pathsQueue.TryDequeue(out var path) && GNDDatabase.ReadData(path))
             {
                 _logger.Info("Gnd data succesfully read");
                 SendData(GNDDatabase.GetDataToSend());
