@@ -86,7 +86,7 @@ namespace EZCompressEncryptFilter
 				//If encrypted, then decrypt
 				if (encrypted) 
 				{
-					if (key==string.Empty) 
+					if (string.IsNullOrEmpty(key)) 
 					{
 						//Delegate
 						if (OnError!=null)	OnError("Data received is encrypted and no encryption key is provided !", null);

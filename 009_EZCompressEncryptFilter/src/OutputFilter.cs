@@ -126,7 +126,7 @@ namespace EZCompressEncryptFilter
 
 					//If message is to be encrypted, then try to encrypt
 					//the message. If this fails as a result of an error, 
-					//then assume no encryption occured.
+					//the message is not sent in clear: the error is passed on.
 					if (encrypt) 
 					{
 						try
@@ -136,9 +136,9 @@ namespace EZCompressEncryptFilter
 							//Encrypt message body, replacing 'data' var as a result.
 							data = crypto.EncryptToByte(data);
 						}
-						catch
+						catch (Exception err)
 						{
-							encrypt=false;
+							throw new Exception("Message encryption failed: "+err.Message, err);
 						}
 					}
 
@@ -163,7 +163,7 @@ namespace EZCompressEncryptFilter
 				Log(err.Message, err);
 
 				//Delegate/Rethrow
-				throw new Exception(err.Message);
+				throw;
 			} 
 		}
 		

@@ -118,6 +118,7 @@ namespace DorriRen.Tests
             CreateDatabase();
             var logs = Enumerable.Range(1, 450).Select(i => new LogModel(i, "localhost", "log " + i, Noon)).ToList();
             logs[0].CreatedOn = Noon.AddMinutes(-30);
+            logs[449].CreatedOn = Noon.AddMilliseconds(250);
             var processor = Processor();
 
             await processor.StoreLogsInDatabase(logs);
@@ -127,6 +128,9 @@ namespace DorriRen.Tests
             Assert.Equal(451, rows.Count);
             Assert.Equal(("log 450", (int?)null), rows[449]);
             Assert.Equal(("log 1", (int?)30), rows[450]);
+            using var connection = new SqlConnection(Profile.Create(ConfigurationReader.SelectedProfile).ConnectionString);
+            connection.Open();
+            Assert.Equal(logs[449].CreatedOn, connection.QuerySingle<DateTime>("SELECT CreatedOn FROM [IN]._RawData WHERE Id = 450"));
         }
 
         [Fact]
@@ -136,7 +140,7 @@ namespace DorriRen.Tests
             var logs = Enumerable.Range(1, 450).Select(i => new LogModel(i, "localhost", "log " + i, Noon)).ToList();
             logs[449].Source = null;
 
-            await Processor().StoreLogsInDatabase(logs);
+            await Assert.ThrowsAnyAsync<Exception>(() => Processor().StoreLogsInDatabase(logs));
 
             Assert.Empty(StoredRows());
         }

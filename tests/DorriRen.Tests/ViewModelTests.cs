@@ -53,6 +53,14 @@ namespace DorriRen.Tests
             Assert.True(main.CanSaveData);
             Assert.Null(filters.OffsetInMinutes);
 
+            // A save the database refuses keeps the logs and lets them be saved again.
+            main.FilteredLogs.First().Source = null;
+            main.SaveDataToDatabaseCommand.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => main.CanSaveData, 10000));
+            Assert.Equal(3, main.LogsCount);
+            Assert.Empty(LogsTests.StoredRows());
+            main.FilteredLogs.First().Source = "localhost";
+
             main.OverwriteUtcInDatabase = true;
             main.SaveDataToDatabaseCommand.Execute(null);
             Assert.True(SpinWait.SpinUntil(() => LogsTests.StoredRows().Count == 3 && picker.LogFileModel == null, 10000));

@@ -37,7 +37,12 @@ namespace Libraries.Tests
             var port = FreePort();
             using var listener = new UdpListener(port);
             using var client = new UdpClient();
-            Assert.Equal("datagram", Receive(listener, () => client.Send(Encoding.UTF8.GetBytes("datagram"), 8, "127.0.0.1", port)));
+            Assert.Equal("datagram", Receive(listener, () =>
+            {
+                // An empty datagram first: the listener goes on receiving after it.
+                client.Send(new byte[0], 0, "127.0.0.1", port);
+                client.Send(Encoding.UTF8.GetBytes("datagram"), 8, "127.0.0.1", port);
+            }));
         }
 
         [Fact]
@@ -93,6 +98,13 @@ namespace Libraries.Tests
             Assert.True(new TcpSender().ConnectAndSend(target, Encoding.UTF8.GetBytes("second")));
             Assert.True(received.TryTake(out var text, 5000));
             Assert.Equal("second", text);
+
+            // The same sender connects again after a Disconnect.
+            sender.Disconnect();
+            Assert.True(sender.Connect(target));
+            Assert.True(sender.Send(Encoding.UTF8.GetBytes("third")));
+            Assert.True(received.TryTake(out text, 5000));
+            Assert.Equal("third", text);
         }
 
         [Fact]
@@ -106,6 +118,25 @@ namespace Libraries.Tests
                 Assert.True(sender.Connect(new IPEndPoint(IPAddress.Loopback, port)));
                 Assert.True(sender.Send(Encoding.UTF8.GetBytes("client")));
             }));
+        }
+
+        [Fact]
+        public void TcpClientSenderReconnectsWhenThePeerHasClosed()
+        {
+            var server = new System.Net.Sockets.TcpListener(IPAddress.Loopback, FreePort());
+            server.Start();
+            using var sender = new TcpClientSender();
+            Assert.True(sender.Connect((IPEndPoint)server.LocalEndpoint));
+            server.AcceptSocket().Close();
+            Thread.Sleep(200);
+
+            Assert.True(sender.Send(Encoding.UTF8.GetBytes("again")));
+            Assert.True(server.Server.Poll(5000000, SelectMode.SelectRead), "no new connection");
+            using var second = server.AcceptSocket();
+            var buffer = new byte[5];
+            Assert.Equal(5, second.Receive(buffer));
+            Assert.Equal("again", Encoding.UTF8.GetString(buffer));
+            server.Stop();
         }
 
         [Fact]

@@ -55,6 +55,11 @@ namespace Libraries.Tests
             input.OnError += (message, exception) => errors.Add(message);
             Assert.ThrowsAny<Exception>(() => input.ProcessMessage(envelope));
             Assert.Contains("no encryption key is provided", errors[0]);
+
+            // Without a key the output filter fails rather than send the body in clear.
+            var clear = Envelope("<secret/>");
+            Assert.ThrowsAny<Exception>(() => new OutputFilter(true, false, 1024, null).ProcessMessage(clear));
+            Assert.Equal(0, clear.Context.Attachments.Count);
         }
 
         [Fact]

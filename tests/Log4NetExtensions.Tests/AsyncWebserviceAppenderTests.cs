@@ -23,7 +23,7 @@ namespace Log4NetExtensions.Tests
 
         private static string Appender(int port, int maxQueueCount, string layout = PatternLayout) =>
             "<appender name=\"test\" type=\"PrisaZa.Log4NetExtenstions.Appender.AsyncWebserviceAppender, PrisaZa.Log4NetExtenstions\">" +
-            "<serviceConnectionString value=\"http://127.0.0.1:" + port + "/;zip;encrypt;minsize=1024;key=log-key\" />" +
+            "<serviceConnectionString value=\"http://127.0.0.1:" + port + "/;zip;encrypt;minsize=1024;key=appender-log-key\" />" +
             "<commandText value=\"[Log].[Write] @LogMessage\" /><maxQueueCount value=\"" + maxQueueCount + "\" />" +
             layout + "</appender>";
 
@@ -32,7 +32,7 @@ namespace Log4NetExtensions.Tests
         {
             var port = Log4NetHost.FreePort();
             var executed = new List<string>();
-            using (var collector = new DataCollector(port, "log-key", "127.0.0.1", "C1"))
+            using (var collector = new DataCollector(port, "appender-log-key", "127.0.0.1", "C1"))
             {
                 collector.Executed += text => { lock (executed) executed.Add(text); };
                 Log4NetHost.Configure(Appender(port, 250), out var log);
@@ -48,7 +48,7 @@ namespace Log4NetExtensions.Tests
             var port = Log4NetHost.FreePort();
             var executed = new List<string>();
             var handler = new RecordingErrorHandler();
-            using (var collector = new DataCollector(port, "log-key", "127.0.0.1", "C1"))
+            using (var collector = new DataCollector(port, "appender-log-key", "127.0.0.1", "C1"))
             {
                 collector.Executed += text => { lock (executed) executed.Add(text); };
                 var repository = Log4NetHost.Configure(Appender(port, 250,
@@ -75,6 +75,8 @@ namespace Log4NetExtensions.Tests
 
             Assert.Contains("Too many log events (2) buffered in test", handler.Errors);
             appender.Dispose();
+            // A flush that comes after the queue is gone does nothing.
+            appender.Flush();
         }
     }
 }

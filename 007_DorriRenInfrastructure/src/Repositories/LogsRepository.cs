@@ -52,9 +52,9 @@ namespace DorriRen.Infrastructure.Repositories
             }
             catch (Exception ex)
             {
-                // Errors are logged and swallowed, so the caller cannot tell that nothing was
-                // stored.
+                // Errors are logged and passed on, so the caller knows that nothing was stored.
                 _logger.Error(ex, ex.Message);
+                throw;
             }
         }
 
@@ -94,9 +94,8 @@ namespace DorriRen.Infrastructure.Repositories
             parameters.Add($"Type{index}", Convert.ToString(log.Type));
             parameters.Add($"Source{index}", Convert.ToString(log.Source));
             parameters.Add($"Data{index}", Convert.ToString(log.Data));
-            // CreatedOn is sent as a string formatted with the current culture, so SQL Server must
-            // be able to parse that format.
-            parameters.Add($"CreatedOn{index}", Convert.ToString(log.CreatedOn));
+            // CreatedOn is sent as a date, so no culture's format is parsed and milliseconds stay.
+            parameters.Add($"CreatedOn{index}", log.CreatedOn);
         }
 
         private Dictionary<int, IEnumerable<LogModel>> CreateLogsPartitions(IEnumerable<LogModel> logs)

@@ -25,8 +25,8 @@ namespace DorriRen.Infrastructure.Repositories
             catch (Exception ex)
             {
                 _logger.Error(ex, ex.Message);
-                // A failed query reads as offset 0, the same as a server running on UTC.
-                return 0;
+                // Passed on, so a failed query is not taken for a server running on UTC.
+                throw;
             }
         }
     }

@@ -151,6 +151,7 @@ namespace EZProtocolTranslator.Listener
                 return;
             }
 
+            bool receivePosted = false;
             try
             {
                 EndPoint clientEndPoint = new IPEndPoint(IPAddress.Any, 0);
@@ -165,6 +166,7 @@ namespace EZProtocolTranslator.Listener
                     Array.Copy(state.Buffer, buffer, buffer.Length);
                     //try receive again and process received data
                     BeginReceive();
+                    receivePosted = true;
 
                     // The next receive is already posted, so another datagram can be accepted
                     // while handlers run on this thread.
@@ -186,11 +188,14 @@ namespace EZProtocolTranslator.Listener
                 else
                 {
                     Logger.Warn("Failed reading data from {0}", clientEndPoint);
+                    BeginReceive();
                 }
             }
             catch (Exception ex)
             {
                 Logger.Error(ex);
+                // A failed receive, such as after an ICMP unreachable reply, ends only this datagram.
+                if (!receivePosted && !disposed) BeginReceive();
             }
         }
 

@@ -115,8 +115,9 @@ namespace EZProtocolTranslator.Listener
             catch (Exception ex)
             {
                 Logger.Error(string.Format("Could finish listening message:. Details: {0}", ex.Message));
-                // An accept ended by a Dispose that began after the check above is not an error.
-                if (!disposed) throw;
+                // A failed accept is logged and the next one posted; an accept ended by a Dispose
+                // that began after the check above posts none.
+                if (disposed) return;
             }
 
             try
@@ -126,8 +127,8 @@ namespace EZProtocolTranslator.Listener
             }
             catch (Exception ex)
             {
+                // Only logged: a throw here would end the process from the I/O thread.
                 Logger.Error(string.Format("Could not start listening on port {0}. Details: {1}", Port, ex.Message));
-                if (!disposed) throw;
             }
         }
 
@@ -194,11 +195,12 @@ namespace EZProtocolTranslator.Listener
                     // clean stage to accept the next connection.
                     state.Socket.Shutdown(SocketShutdown.Both);
                     // No new receive is posted on this branch, so the receive chain for this
-                    // client ends here.
+                    // client ends here and its socket is closed.
                     if (state.Socket.Connected)
                     {
                         state.Socket.Disconnect(/*reuseSocket*/true);
                     }
+                    state.Socket.Close();
                 }
             }
             catch (ObjectDisposedException)
@@ -208,6 +210,7 @@ namespace EZProtocolTranslator.Listener
             catch (SocketException ex)
             {
                 Logger.Error(ex);
+                ((ReceiveState)asyn.AsyncState).Socket.Close();
             }
             catch (Exception ex)
             {

@@ -58,11 +58,14 @@ namespace EZProtocolTranslator.Sender
             // of the last operation, 
             // therefore we simulate a dummy operation to see if conn is still valid
             // "See also http://stackoverflow.com/questions/6993295/how-to-determine-if-the-tcp-is-connected-or-not/6995622#6995622"
+            // Readable with nothing to read means the peer has closed the connection.
+            if (client.Client.Poll(0, SelectMode.SelectRead) && client.Client.Available == 0)
+                return false;
             var originalBlock = client.Client.Blocking;
             try
             {
-                clientStream.Write(new byte[1], 0, 0); // write 0 byte
-                clientStream.Flush(); // flush
+                client.Client.Blocking = false;
+                client.Client.Send(new byte[1], 0, SocketFlags.None); // write 0 byte on the socket itself
             }
             catch (SocketException x)
             {

@@ -22,7 +22,7 @@ namespace EZProtocolTranslator.Sender
         /// </summary>
         private const int CONNECT_TIMEOUT = 5000;
         /// <summary>
-        /// Signalled only from EndConnectCallback after a successful EndConnect; the connecting
+        /// Signalled from EndConnectCallback once EndConnect succeeds or fails; the connecting
         /// thread waits on it.
         /// </summary>
         private readonly ManualResetEvent connectingFinished = new ManualResetEvent(false);
@@ -83,12 +83,12 @@ namespace EZProtocolTranslator.Sender
             // (5000 ms), so Send and IsConnected on other threads block meanwhile.
             lock (sockSyncRoot)
             {
-                // Only the IP address is compared below, not the port, so a live connection to the
-                // same host on another port is kept.
+                // Address and port are compared, so a live connection to the same host on another
+                // port is closed and replaced.
                 if (RefreshConnectionState())
                 {
-                    // if the connection is already open for this address do nothing
-                    if (target.Address.Equals(this.target.Address))
+                    // if the connection is already open for this end point do nothing
+                    if (target.Equals(this.target))
                     {
                         return true;
                     }
@@ -136,10 +136,15 @@ namespace EZProtocolTranslator.Sender
                     logger.Error("Connection failed: {0}", ex.Message);
                 }
 
-                // A failed or timed-out attempt must not leave a half-open connection behind.
+                // A failed or timed-out attempt must not leave a half-open connection behind, nor
+                // a pending one that could still connect.
                 if (IsConnected)
                 {
                     Disconnect();
+                }
+                else
+                {
+                    _FinishConnection();
                 }
 
                 return false;
@@ -165,6 +170,7 @@ namespace EZProtocolTranslator.Sender
             {
                 logger.Debug(ex);
                 connectionEstablished = false;
+                connectingFinished.Set();
             }
         }
 

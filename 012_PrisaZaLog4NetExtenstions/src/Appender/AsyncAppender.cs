@@ -25,10 +25,12 @@ namespace PrisaZa.Log4NetExtenstions.Appender
 
         public void Flush()
         {
-            while (_queue.Count > 0)
+            // Read once: Dispose may clear the field on another thread meanwhile.
+            var queue = _queue;
+            while (queue != null && queue.Count > 0)
             {
                 LoggingEvent e;
-                if (_queue.TryDequeue(out e))
+                if (queue.TryDequeue(out e))
                 {
                     string message;
                     try
@@ -79,7 +81,8 @@ namespace PrisaZa.Log4NetExtenstions.Appender
             {
                 if (disposeManagedResources)
                 {
-                    // Dispose managed resources.
+                    // Dispose managed resources; buffered events are sent first.
+                    Flush();
                     _queue.Clear();
                     _queue = null;
                     _thread = null;

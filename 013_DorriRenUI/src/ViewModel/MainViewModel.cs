@@ -161,7 +161,16 @@ namespace DorriRen.UI.ViewModel
                             Flags.CanSaveData.WithValue(false)
                         );
 
-                        await _logsProcessor.StoreLogsInDatabase(FilteredLogs, OverwriteUtcInDatabase);
+                        try
+                        {
+                            await _logsProcessor.StoreLogsInDatabase(FilteredLogs, OverwriteUtcInDatabase);
+                        }
+                        catch
+                        {
+                            // The failure is in the log panel already; the logs stay for another save.
+                            SetFlags(Flags.CanSaveData.WithValue(true));
+                            return;
+                        }
 
                         _logFileModel = null;
                         // Assignment runs right to left, so Logs and FilteredLogs share one empty
