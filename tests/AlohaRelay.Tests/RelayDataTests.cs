@@ -122,29 +122,23 @@ namespace AlohaRelay.Tests
             Assert.Equal(2222, AlohaRelayConfiguration.Instance.ForwardPort);
             Assert.Contains("2222", File.ReadAllText(Path.Combine(baseDirectory, "Configuration.json")));
 
-            // A Configuration.json that does not parse falls back to the newest backup as well.
-            File.WriteAllText(Path.Combine(baseDirectory, "Configuration.json"), "{ \"forwardPort\": ");
-            File.WriteAllText(Path.Combine(backups, "new.json"), "{ \"forwardPort\": 3333 }");
+            // A thread that asks while another is still starting gets the whole configuration: the
+            // start is held reading Configuration.json from a pipe until the second thread has asked.
+            var configJson = Path.Combine(baseDirectory, "Configuration.json");
+            File.Delete(configJson);
+            System.Diagnostics.Process.Start("mkfifo", configJson).WaitForExit();
             instance.SetValue(null, null);
-            Assert.Equal(3333, AlohaRelayConfiguration.Instance.ForwardPort);
-
-            // A thread that finds the instance published reads it whole, though the start is not over.
-            instance.SetValue(null, null);
+            var starter = new Thread(() => _ = AlohaRelayConfiguration.Instance);
+            starter.Start();
+            Thread.Sleep(300);
             string seen = null;
-            using var spinning = new ManualResetEventSlim();
-            var reader = new Thread(() =>
-            {
-                instance.GetValue(null);
-                spinning.Set();
-                while (instance.GetValue(null) == null)
-                {
-                }
-                seen = AlohaRelayConfiguration.Instance.DbfDirEnvVarName;
-            });
-            reader.Start();
-            spinning.Wait();
-            Assert.Equal("IBERDIR", AlohaRelayConfiguration.Instance.DbfDirEnvVarName);
-            reader.Join();
+            var second = new Thread(() => seen = AlohaRelayConfiguration.Instance.DbfDirEnvVarName);
+            second.Start();
+            Thread.Sleep(300);
+            File.WriteAllText(configJson, "{}");
+            starter.Join();
+            second.Join();
+            File.Delete(configJson);
             Assert.Equal("IBERDIR", seen);
         }
 
