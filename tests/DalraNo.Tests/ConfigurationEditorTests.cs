@@ -56,23 +56,26 @@ namespace DalraNo.Tests
             var main = new MainViewModel();
             Assert.False(main.WarningVisibility);
 
-            main.GndPage.GndRetrieveFilesPastDays = 9;
+            // Each page's code-behind makes its own view model, as the window does on every visit.
+            new GndPageViewModel().GndRetrieveFilesPastDays = 9;
             Assert.True(main.WarningVisibility);
-            main.GndPage.GndRetrieveFilesPastDays = 0;
+            new GndPageViewModel().GndRetrieveFilesPastDays = 0;
             Assert.False(main.WarningVisibility);
 
-            main.DatabasePage.MessageSize = 5;
-            main.OutputPage.IsSpSelected = true;
+            new DatabasePageViewModel().MessageSize = 5;
+            var output = new OutputPageViewModel();
+            output.IsSpSelected = true;
             Assert.Equal("sp", Settings.outputPort);
             Assert.False(Settings.isTcpSelected);
             Assert.True(main.WarningVisibility);
             // The radio group then unchecks TCP; serial stays chosen.
-            main.OutputPage.IsTcpSelected = false;
+            output.IsTcpSelected = false;
             Assert.Equal(("sp", true), (Settings.outputPort, Settings.isSpSelected));
             // Pages that change a setting and change it back leave the warning to the pages that still differ.
-            main.GeneralPage.SnifferMode = !main.GeneralPage.SnifferMode;
-            main.GeneralPage.SnifferMode = !main.GeneralPage.SnifferMode;
-            main.GndPage.GndRetrieveFilesPastDays = 0;
+            var general = new GeneralPageViewModel();
+            general.SnifferMode = !general.SnifferMode;
+            new GeneralPageViewModel().SnifferMode = !general.SnifferMode;
+            new GndPageViewModel().GndRetrieveFilesPastDays = 0;
             Assert.True(main.WarningVisibility);
 
             ConfigurationManager.DiscardChanges();

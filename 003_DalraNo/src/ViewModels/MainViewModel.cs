@@ -20,8 +20,8 @@ namespace DalraNo.ViewModels
         private const string WarningIconResourcePath = "pack://application:,,,/DalraNo;component/Resources/warning_icon.png";
         
         private readonly string _templatesDirectoryPath;
-        private readonly HashSet<ObservableObject> _pagesWithUnsavedChanges = new();
-        private ObservableObject? _changedPage;
+        private readonly HashSet<Type> _pagesWithUnsavedChanges = new();
+        private Type? _changedPage;
         
         public Frame? NavigationFrame { get; set; }
 
@@ -40,12 +40,10 @@ namespace DalraNo.ViewModels
             LoadTemplateCommand = new ParameterCommand<string>(OnLoadTemplateMenuItemClicked);
             // Every page's change check reaches the warning through this handler; the cast assumes
             // the message payload is always a bool. A page judges only its own settings, so the
-            // verdict is kept for the page whose setter just ran and the warning shows while any
-            // page differs; a message with no page behind it (load, save, discard) clears them all.
-            foreach (var page in new ObservableObject[] { InputPage, OutputPage, GeneralPage, DatabasePage, GndPage })
-            {
-                page.PropertyChanged += (sender, _) => _changedPage = (ObservableObject?)sender;
-            }
+            // verdict is kept for the kind of page whose setter just ran, whichever instance the
+            // window made, and the warning shows while any page differs; a message with no page
+            // behind it (load, save, discard) clears them all.
+            ObservableObject.AnyPropertyChanged += (sender, _) => _changedPage = sender is MainViewModel ? _changedPage : sender?.GetType();
             Mediator.Instance.Register(o => WarningVisibility = AnyPageUnsaved((bool)o), ViewModelMessages.UnsavedChanges);
         }
 
