@@ -40,7 +40,7 @@ namespace AlohaRelay
                 webService.Parameters.Add(new WSDBParameter("@StatusOutput", null, SqlDbType.VarChar, ParameterDirection.Output, 2000));
                 // Errors and reports from the wrapper are only logged, so a failure inside the
                 // request is known here only through the output parse.
-                webService.OnError += RequestErr;
+                webService.OnError += RequestError;
                 webService.OnWarning += RequestReport;
                 webService.OnInfo += RequestReport;
                 webService.Execute();
@@ -84,7 +84,7 @@ namespace AlohaRelay
         /// <summary>
         /// Either argument may be null or empty; each is logged on its own.
         /// </summary>
-        private static void RequestErr(string message, Exception exception)
+        private static void RequestError(string message, Exception exception)
         {
             if (!string.IsNullOrEmpty(message))
             {

@@ -31,7 +31,7 @@ namespace AlohaRelay
     /// </summary>
     public class NetworkDiscovery : INetworkDiscovery
     {
-        private static NetworkDiscovery _ndObject = null;
+        private static NetworkDiscovery _discoverer = null;
 
         /// <summary>
         /// Keyed by sender IP, holding the first reply text from that address.
@@ -86,8 +86,8 @@ namespace AlohaRelay
                 InProgress = true;
                 _work = true;
 
-                var th = new Thread(Worker);
-                th.Start();
+                var thread = new Thread(Worker);
+                thread.Start();
                 _logger.Debug("Network Discovery task request for starting");
             }
         }
@@ -100,18 +100,18 @@ namespace AlohaRelay
         {
             // Double-checked lock: the outer check skips locking once the singleton exists. The
             // same syncRoot also serialises Worker runs.
-            if (_ndObject == null)
+            if (_discoverer == null)
             {
                 lock (syncRoot)
                 {
-                    if (_ndObject == null)
+                    if (_discoverer == null)
                     {
-                        _ndObject = new NetworkDiscovery();
+                        _discoverer = new NetworkDiscovery();
                     }
                 }
             }
 
-            return _ndObject;
+            return _discoverer;
         }
 
         /// <summary>
@@ -142,11 +142,11 @@ namespace AlohaRelay
                         id = element.GetAttribute("StoreID");
                     }
                 }
-                catch (Exception fex)
+                catch (Exception ex)
                 {
                     // Malformed XML is logged and gives null, so one bad reply doesn't end the
                     // search.
-                    _logger.Error($"Local controller info format exception. Message: {fex.Message}");
+                    _logger.Error($"Local controller info format exception. Message: {ex.Message}");
                 }
 
             }
@@ -164,9 +164,9 @@ namespace AlohaRelay
             {
                 var resultList = new List<IControllerInfo>();
                 // set up listener
-                var list = new UdpListener(9051);
-                list.PacketReceived += List_PacketReceived;
-                list.StartListening();
+                var listener = new UdpListener(9051);
+                listener.PacketReceived += Listener_PacketReceived;
+                listener.StartListening();
                 _logger.Info("Start Listening on port 9051");
 
                 // Clears the previous run's replies. Clearing happens after the listener starts,
@@ -188,19 +188,19 @@ namespace AlohaRelay
                 _work = true;
                 // One-shot timer; after SearchTime milliseconds it clears _work and ends the
                 // polling loop below.
-                var _timer = new System.Timers.Timer()
+                var timer = new System.Timers.Timer()
                 {
                     AutoReset = false,
                     Interval = SearchTime
                 };
 
-                _timer.Elapsed += delegate
+                timer.Elapsed += delegate
                 {
-                    _timer.Stop();
+                    timer.Stop();
                     _work = false;
                 };
 
-                _timer.Enabled = true;
+                timer.Enabled = true;
 
                 // wait til the list is complete
                 while (_work)
@@ -211,8 +211,8 @@ namespace AlohaRelay
                 }
               
                 // Disposing the listener stops new packets before receivedResult is enumerated.
-                list?.Dispose();
-                list = null;
+                listener?.Dispose();
+                listener = null;
           
                 // sorting the result list
                 foreach (var entry in receivedResult)
@@ -221,9 +221,9 @@ namespace AlohaRelay
                     // Senders whose reply carries no StoreID are left out of the result.
                     if (!string.IsNullOrEmpty(id))
                     {
-                        var ci = new LocalControllerInfo() { ID = id, Address = entry.Key };
-                        resultList.Add(ci);
-                        _logger.Info($"Local controller found: {ci.ToString()}");
+                        var controllerInfo = new LocalControllerInfo() { ID = id, Address = entry.Key };
+                        resultList.Add(controllerInfo);
+                        _logger.Info($"Local controller found: {controllerInfo}");
                     }
                 }
 
@@ -246,7 +246,7 @@ namespace AlohaRelay
         /// </summary>
         /// <param name="message"></param>
         /// <param name="sender"></param>
-        private void List_PacketReceived(byte[] message, IPEndPoint sender)
+        private void Listener_PacketReceived(byte[] message, IPEndPoint sender)
         {
             string text = Encoding.ASCII.GetString(message); // to see the answer in text format
             string ip = sender.Address.ToString();

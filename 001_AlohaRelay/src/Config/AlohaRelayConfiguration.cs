@@ -192,12 +192,12 @@ namespace AlohaRelay.Config
         /// </summary>
         private void Init()
         {
-            System.Reflection.Assembly mb = System.Reflection.Assembly.GetExecutingAssembly();
-            Configuration futurama = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            if (futurama != null)
+            System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
+            Configuration configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            if (configuration != null)
             {
 
-                ConfigurationSection section = futurama.GetSection("AlohaSpyRelay");
+                ConfigurationSection section = configuration.GetSection("AlohaSpyRelay");
                 if (section != null)
                 {
                     System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
@@ -275,10 +275,10 @@ namespace AlohaRelay.Config
                         // Single throws if zero or several resource names end with
                         // "Configuration.json". That lands in the catch below, and nothing gets
                         // loaded.
-                        var fileStreamName = mb.GetManifestResourceNames()
+                        var fileStreamName = assembly.GetManifestResourceNames()
                                 .Single(str => str.EndsWith("Configuration.json"));
 
-                        var jsonObject = LoadJsonFromResource(mb, fileStreamName, configJson);
+                        var jsonObject = LoadJsonFromResource(assembly, fileStreamName, configJson);
                         LoadJson(jsonObject);
 
                         logger.Info("Nor configuration file in the base directory or backup has been found, defualt one has been restored");
@@ -301,17 +301,16 @@ namespace AlohaRelay.Config
         /// Writes the embedded text to configPath before parsing. An invalid resource therefore
         /// still overwrites the config file.
         /// </summary>
-        private JObject LoadJsonFromResource(System.Reflection.Assembly mb, string streamNameWithPath, string configPath)
+        private JObject LoadJsonFromResource(System.Reflection.Assembly assembly, string streamNameWithPath, string configPath)
         {
 
-            using (var stream = mb.GetManifestResourceStream(streamNameWithPath))
+            using (var stream = assembly.GetManifestResourceStream(streamNameWithPath))
             {
                 using (var reader = new StreamReader(stream))
                 {
                     var jsonText = reader.ReadToEnd();
                     File.WriteAllText(configPath, jsonText);
-                    var jsonObject = JObject.Parse(jsonText);
-                    return jsonObject;
+                    return JObject.Parse(jsonText);
                 }
             }
         }
@@ -556,9 +555,9 @@ namespace AlohaRelay.Config
                     timeSpansList.Add(new TimeSpan(numHours, 0, 0));
                 else
                 {
-                    TimeSpan th;
-                    if (TimeSpan.TryParse(s, out th))
-                        timeSpansList.Add(th);
+                    TimeSpan timeSpan;
+                    if (TimeSpan.TryParse(s, out timeSpan))
+                        timeSpansList.Add(timeSpan);
                 }
             });
 
@@ -580,7 +579,7 @@ namespace AlohaRelay.Config
             ExternalIP = GetExternalIP();
         }
 
-        public string GetStatusMessage(int queueLenght)
+        public string GetStatusMessage(int queueLength)
         {
             XmlDocument doc = new XmlDocument();
             XmlElement status = doc.CreateElement("AlohaSpyRelayStatus");
@@ -593,7 +592,7 @@ namespace AlohaRelay.Config
             status.SetAttribute("GatewayIP", GatewayIP);
             status.SetAttribute("ExternalIP", ExternalIP);
             status.SetAttribute("TimeZone", TimeZoneOffset);
-            status.SetAttribute("QueueLenght", queueLenght.ToString());
+            status.SetAttribute("QueueLenght", queueLength.ToString());
 
             doc.AppendChild(status);
 
@@ -611,8 +610,8 @@ namespace AlohaRelay.Config
         /// </summary>
         private string WSTargetValue(XmlNode node, string type)
         {
-            string _xpath = string.Format(@"//WSDBTargets/WSDBTarget[@type=""{0}""]", type);
-            XmlNode wsdbTarget = node.SelectSingleNode(_xpath);
+            string xpath = string.Format(@"//WSDBTargets/WSDBTarget[@type=""{0}""]", type);
+            XmlNode wsdbTarget = node.SelectSingleNode(xpath);
             if (wsdbTarget != null)
             {
                 XmlAttribute attr = wsdbTarget.Attributes["value"];
@@ -696,9 +695,9 @@ namespace AlohaRelay.Config
         {
             localIP = string.Empty;
             defaultGatewayIP = string.Empty;
-            foreach (NetworkInterface f in NetworkInterface.GetAllNetworkInterfaces().Where(ni => ni.OperationalStatus == OperationalStatus.Up))
+            foreach (NetworkInterface networkInterface in NetworkInterface.GetAllNetworkInterfaces().Where(ni => ni.OperationalStatus == OperationalStatus.Up))
             {
-                IPInterfaceProperties prop = f.GetIPProperties();
+                IPInterfaceProperties prop = networkInterface.GetIPProperties();
                 if (prop.GatewayAddresses.Count > 0)
                 {
                     defaultGatewayIP = prop.GatewayAddresses[0].Address.ToString();
@@ -723,9 +722,9 @@ namespace AlohaRelay.Config
                 rex.Validate(ip);
                 return ip;
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                logger.Debug(ex2);
+                logger.Debug(ex);
                 logger.Info($"Public server address: N/A");
                 return string.Empty;
             }
@@ -735,12 +734,10 @@ namespace AlohaRelay.Config
         {
             // Only dotted IPv4 text is accepted. An IPv6 reply counts as unavailable.
             System.Configuration.RegexStringValidator rex = new System.Configuration.RegexStringValidator(@"^(?:[0-9]{1,3}\.){3}[0-9]{1,3}$");
-            string publicIP = string.Empty;
-
             using WebClient wc = new WebClient();
 
             // The second service is tried only when the first returns nothing valid.
-            publicIP = GetExternalData(wc, ExternalIPSources[0], rex);
+            string publicIP = GetExternalData(wc, ExternalIPSources[0], rex);
             if (!string.IsNullOrEmpty(publicIP))
             {
                 return publicIP;

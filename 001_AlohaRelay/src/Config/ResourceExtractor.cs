@@ -15,16 +15,16 @@ namespace AlohaRelay.Config
             if (!File.Exists(filename))
             {
                 var assembly = Assembly.GetExecutingAssembly();
-                using (var resFilestream = assembly.GetManifestResourceStream(resourceName))
+                using (var resourceStream = assembly.GetManifestResourceStream(resourceName))
                 {
-                    if (resFilestream == null) throw new Exception($"Embedded resource not found: {resourceName}");
+                    if (resourceStream == null) throw new Exception($"Embedded resource not found: {resourceName}");
                     using (var fileStream = new FileStream(filename, FileMode.Create))
                     {
                         // A single Read call may return fewer bytes than the length. The buffer is
                         // sized from the stream length.
-                        var ba = new byte[resFilestream.Length];
-                        resFilestream.Read(ba, 0, ba.Length);
-                        fileStream.Write(ba, 0, ba.Length);
+                        var buffer = new byte[resourceStream.Length];
+                        resourceStream.Read(buffer, 0, buffer.Length);
+                        fileStream.Write(buffer, 0, buffer.Length);
                     }
                 }
             }

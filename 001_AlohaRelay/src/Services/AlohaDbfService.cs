@@ -163,30 +163,30 @@ namespace AlohaRelay.Services
 
                                                         let promotionItems = (from itm in _db.Itm
                                                                               join parameters in btn.ParamsList.Skip(1) on itm.Id.ToString() equals parameters
-                                                                              select new { Itmid = itm, Promotionid = pro, Promotionversion = btn.Id })
+                                                                              select new { Item = itm, Promotion = pro, PromotionVersion = btn.Id })
                                                         from itm in promotionItems
-                                                        group itm by itm.Itmid into groupped
+                                                        group itm by itm.Item into grouped
                                                         select new {
-                                                            itmData = groupped.Key,
-                                                            proData = groupped.Select(p => new { prodata = p.Promotionid, PromotionVersion = p.Promotionversion })
+                                                            itmData = grouped.Key,
+                                                            proData = grouped.Select(p => new { p.Promotion, p.PromotionVersion })
                                                         };
 
             // Batches of _itemsPerMessage item groups are made by integer division of the
             // position: with a size of 3, positions 0-2 form the first message and 3-5 the second.
             // A size of zero throws DivideByZeroException, which PreparePromotionMessages stores
             // in _exceptions.
-            var grouppedList = dictionariesForPromotionMessages
+            var groupedList = dictionariesForPromotionMessages
                 .Select((p, index) => new { p, index })
                 .GroupBy(a => a.index / _itemsPerMessage)
                 .Select(grp => grp.Select(g => g.p).ToList())
                 .ToList();
 
-            var promotionMessageCoollection = new List<PromotionMessage>();
-            foreach (var grouppedItem in grouppedList) {
+            var promotionMessages = new List<PromotionMessage>();
+            foreach (var groupedItem in groupedList) {
 
                 var promotionMessage = new PromotionMessage { Items = new List<Promotion>() };
-                promotionMessageCoollection.Add(promotionMessage);
-                foreach (var itemData in grouppedItem) {
+                promotionMessages.Add(promotionMessage);
+                foreach (var itemData in groupedItem) {
                     // Each item yields one Promotion per promotion it belongs to, so a message can
                     // hold more Promotion rows than _itemsPerMessage.
                     foreach (var proData in itemData.proData) {
@@ -198,16 +198,16 @@ namespace AlohaRelay.Services
                                 ChitName = itemData.itmData.ChitName,
                                 LongName = itemData.itmData.LongName,
                                 LongName2 = itemData.itmData.LongName2,
-                                PromotionId = (int)proData.prodata.Id,
+                                PromotionId = (int)proData.Promotion.Id,
                                 PromotionVersion = proData.PromotionVersion,
-                                PromotionName = proData.prodata.Name,
+                                PromotionName = proData.Promotion.Name,
                                 TaxRate = _db.Tax.FirstOrDefault(p =>  p.Id == itemData.itmData.TaxId)?.Rate
                             });
                     }
                 }
             }
 
-            return promotionMessageCoollection;
+            return promotionMessages;
         }
 
         private List<ItemCategoryMessage> GetItemCategoryMessages() {
@@ -232,7 +232,7 @@ namespace AlohaRelay.Services
             // Batches count distinct items, not rows: rows are grouped by ItemId first, so all
             // categories of one item stay in the same message. With a size of 2 and items A(2
             // categories), B, C, the messages hold A+A+B and C.
-            var grouppedList = dictionariesForItemCategoryMessage
+            var groupedList = dictionariesForItemCategoryMessage
                 .ToList()
                 .GroupBy(a => a.ItemId)
                 .Select((p, index) => new { p, index })
@@ -240,7 +240,7 @@ namespace AlohaRelay.Services
                 .Select(grp => grp.Select(g => g.p).ToList())
                 .ToList();
 
-            var resultItemCategoryList = grouppedList.Select(p => new ItemCategoryMessage { Items = p.SelectMany(q => q.Select(r => r)).ToList() });
+            var resultItemCategoryList = groupedList.Select(p => new ItemCategoryMessage { Items = p.SelectMany(q => q).ToList() });
 
             return resultItemCategoryList.ToList();
         }

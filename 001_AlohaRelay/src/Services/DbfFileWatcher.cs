@@ -6,7 +6,7 @@ namespace AlohaRelay.Services
 {
     class DbfFileWatcher:FileSystemWatcher
     {
-        private EventAggregator EventAggregator = EventAggregatorModel.EventAggregator.Instance;
+        private readonly EventAggregator _eventAggregator = EventAggregator.Instance;
         private ILogger _logger = LogManager.GetCurrentClassLogger();
 
         public DbfFileWatcher(string inDirectoryPath, string inFilter)
@@ -33,7 +33,7 @@ namespace AlohaRelay.Services
         {
             // Publishes the new file's folder rather than its path, so several files in one folder
             // give several identical messages.
-            EventAggregator.Publish(new DbfFilesInfo(System.IO.Path.GetDirectoryName(eventArgs.FullPath)));
+            _eventAggregator.Publish(new DbfFilesInfo(System.IO.Path.GetDirectoryName(eventArgs.FullPath)));
             _logger.Debug("New file creation noticed File name: {FileName}", eventArgs.Name);
         }
     }

@@ -70,7 +70,6 @@ namespace AlohaRelay.Services
 
         private List<T> ReadFile<T>() where T : class
         {
-            List<T> result = null;
             try
             {
                 Type type = typeof(T);
@@ -92,7 +91,7 @@ namespace AlohaRelay.Services
             }
             // Returns null only after all retries fail, with the error kept in the exceptions
             // list.
-            return result;
+            return null;
         }
 
         private void RefreshDbfData(string sourcePath)

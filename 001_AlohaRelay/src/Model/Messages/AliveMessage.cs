@@ -38,12 +38,12 @@ namespace AlohaRelay.Model.Messages
         public XNode ToXml()
         {
 
-            var emapleRoot = new XElement("AliveMessage");
-            emapleRoot.Add(new XAttribute("UtcTime", DateTime));
+            var root = new XElement("AliveMessage");
+            root.Add(new XAttribute("UtcTime", DateTime));
             // A null Version or ServiceName makes the XAttribute constructor throw, so both must
             // be set before the first heartbeat.
-            emapleRoot.Add(new XAttribute("Version", Version));
-            emapleRoot.Add(new XAttribute("ServiceName", ServiceName));
+            root.Add(new XAttribute("Version", Version));
+            root.Add(new XAttribute("ServiceName", ServiceName));
 
             var gndLogs = new XElement("GNDLog");
             gndLogs.Add(new XAttribute("GeneralGndLog", GndLogMessage.GeneralGndLog.ToString()));
@@ -61,9 +61,9 @@ namespace AlohaRelay.Model.Messages
             gndLogs.Add(new XAttribute("GndVoidLog", GndLogMessage.GndVoidLog.ToString()));
             gndLogs.Add(new XAttribute("GndLineLog", GndLogMessage.GndLineLog.ToString()));
             gndLogs.Add(new XAttribute("GndTndrLog", GndLogMessage.GndTndrLog.ToString()));
-            emapleRoot.Add(gndLogs);
+            root.Add(gndLogs);
 
-            return emapleRoot; 
+            return root; 
         }
 
         public string ToXmlString()

@@ -21,16 +21,16 @@ namespace AlohaRelay.Model.Messages
 
         public XNode ToXml()
         {
-            var emapleRoot = new XElement("ErrorMessage");
-            emapleRoot.Add(new XElement("ErrorMessage", Error));
+            var root = new XElement("ErrorMessage");
+            root.Add(new XElement("ErrorMessage", Error));
             // Exceptions must not be null. Only each top-level Message is kept, and inner
             // exceptions and stacks are dropped.
             foreach (var ex in Exceptions)
             {
-                emapleRoot.Add(new XElement("Exception", ex.Message));
+                root.Add(new XElement("Exception", ex.Message));
             }
             
-            return emapleRoot;
+            return root;
         }
 
         /// <summary>

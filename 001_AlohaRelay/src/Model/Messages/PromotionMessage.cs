@@ -48,13 +48,13 @@ namespace AlohaRelay.Model.Messages
                 item.Add(new XAttribute("TaxRate", grouping.Key.TaxRate ?? 0.0));
                 // Promotion has no equality override, so Distinct removes only repeated references
                 // to the same object, not equal rows.
-                foreach (Promotion opItem in grouping.Distinct())
+                foreach (Promotion promotion in grouping.Distinct())
                 {
                     var promotionGroup = new XElement("Promotion");
                     item.Add(promotionGroup);
-                    promotionGroup.Add(new XAttribute("PromotionId", opItem.PromotionId));
-                    promotionGroup.Add(new XAttribute("PromotionVersion", opItem.PromotionVersion));
-                    promotionGroup.Add(new XAttribute("PromotionName", opItem.PromotionName));
+                    promotionGroup.Add(new XAttribute("PromotionId", promotion.PromotionId));
+                    promotionGroup.Add(new XAttribute("PromotionVersion", promotion.PromotionVersion));
+                    promotionGroup.Add(new XAttribute("PromotionName", promotion.PromotionName));
                 }
 
                 parent.Add(item);

@@ -21,9 +21,9 @@ namespace AlohaRelay.Services.DbfReader
         #region Members
 
         private string _sourceBasePath;
-        private string _destDbFdir;
+        private string _destinationDbfDir;
 
-        private string _dbFconnString;
+        private string _dbfConnectionString;
 
         /// <summary>
         /// Defines which files are copied to the data folder
@@ -49,24 +49,24 @@ namespace AlohaRelay.Services.DbfReader
         /// </summary>
         private void CopyDataFiles()
         {
-            if (Directory.Exists(_destDbFdir))
+            if (Directory.Exists(_destinationDbfDir))
             {
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
-                Directory.Delete(_destDbFdir, true);                
+                Directory.Delete(_destinationDbfDir, true);                
             }
 
-            Directory.CreateDirectory(_destDbFdir);
+            Directory.CreateDirectory(_destinationDbfDir);
 
             // The filename test is a case-insensitive substring match against each listed name.
             var sourceFiles =
                 Directory.GetFiles(_sourceBasePath)
-                         .Where(f => _fileNamesToCopy.Any(f1 => f.ToLower().Contains(f1)));
+                         .Where(f => _fileNamesToCopy.Any(name => f.ToLower().Contains(name)));
 
             foreach (var file in sourceFiles)
             {
                 var fileName = Path.GetFileName(file);
-                File.Copy(file, Path.Combine(_destDbFdir, fileName), true);
+                File.Copy(file, Path.Combine(_destinationDbfDir, fileName), true);
             }
         }
 
@@ -97,7 +97,7 @@ namespace AlohaRelay.Services.DbfReader
                     if (!String.IsNullOrEmpty(sourceFile))
                     {
                         string file = Path.GetFileName(sourceFile);
-                        File.Copy(sourceFile, Path.Combine(_destDbFdir, file), true);
+                        File.Copy(sourceFile, Path.Combine(_destinationDbfDir, file), true);
                     }
                     Thread.Sleep(1000);
                     tries++;
@@ -114,8 +114,8 @@ namespace AlohaRelay.Services.DbfReader
         public void RefreshData(string sourcePath)
         {
             _sourceBasePath = sourcePath;
-            _destDbFdir =Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"AlohaRelay\dbf\Data");
-            _dbFconnString = String.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=dBASE IV;", _destDbFdir);
+            _destinationDbfDir =Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"AlohaRelay\dbf\Data");
+            _dbfConnectionString = String.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=dBASE IV;", _destinationDbfDir);
             CopyDataFiles();
         }
 
@@ -141,7 +141,7 @@ namespace AlohaRelay.Services.DbfReader
 
             string buildFields = string.Join(", ", fields.ToArray());
 
-            using (var conn = new OleDbConnection( _dbFconnString))
+            using (var conn = new OleDbConnection( _dbfConnectionString))
             {
                 conn.Open();
 
@@ -161,7 +161,7 @@ namespace AlohaRelay.Services.DbfReader
         }
 
         /// <summary>
-        /// We needs individual approach to cell data recieving because of strange handling of nulls in OldDBReader
+        /// We needs individual approach to cell data recieving because of strange handling of nulls in OleDbDataReader
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <param name="fields"></param>
@@ -169,13 +169,13 @@ namespace AlohaRelay.Services.DbfReader
         {
             if (Mapper.FindTypeMapFor<IDataReader, T>() == null)
             {
-                IMappingExpression<IDataReader, T> exp = Mapper.CreateMap<IDataReader, T>();
+                IMappingExpression<IDataReader, T> mapping = Mapper.CreateMap<IDataReader, T>();
 
                 foreach (string field in fields)
                 {
                     // Unlike GNDFileExtractor, null cells map as DBNull.Value through
                     // NullSubstitute. Strings are cleaned before they are assigned.
-                    exp.ForMember(field, m => m.MapFrom(dr =>
+                    mapping.ForMember(field, m => m.MapFrom(dr =>
                         {
                             m.NullSubstitute(DBNull.Value);
                             var item = dr.GetValue(dr.GetOrdinal(field));

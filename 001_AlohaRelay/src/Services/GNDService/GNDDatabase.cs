@@ -93,7 +93,7 @@ namespace AlohaRelay.Services.GNDService
             {
                 Type t = typeof(T);
                 int counter = 0;
-                var result = _policy.Execute(() =>
+                return _policy.Execute(() =>
                 {
                     // Only attempts after the first re-copy this table from sourcePath, so a
                     // failure caused by a locked or half-copied file gets a fresh copy before the
@@ -105,7 +105,6 @@ namespace AlohaRelay.Services.GNDService
                     }
                     return _fileExtractor.ReadFile<T>();
                 });
-                return result;
             }
             catch (Exception ex)
             {
@@ -361,17 +360,17 @@ namespace AlohaRelay.Services.GNDService
                 GndLogMessage.EmployeeLog.Append($"EMP.dbf {notMatchedEmployee + notMatchedManager} NotMatched;");
             }
 
-            // Only sale rows of type 31 or 18 are expected to carry an order mode. A sale of any
+            // Only SEAT and ORDERMODE sale rows are expected to carry an order mode. A sale of any
             // other type with an empty OrderMode is not counted.
-            var notMatchedOrderMode = data.SelectMany(d => d.GndSaleList.Where(s => ((int)s.Type == 31 || (int)s.Type == 18) && string.IsNullOrEmpty(s.OrderMode))).Count();
+            var notMatchedOrderMode = data.SelectMany(d => d.GndSaleList.Where(s => ((int)s.Type == SaleType.SEAT || (int)s.Type == SaleType.ORDERMODE) && string.IsNullOrEmpty(s.OrderMode))).Count();
             if (notMatchedOrderMode > 0)
             {
                 GndLogMessage.OrderLog.Append($"ODR.dbf {notMatchedOrderMode} NotMatched;");
             }
 
-            // Sale types 2, 33 and 36 count as unmatched taxes when TypeName is empty after
+            // TAXINFO, ADDTAX and TAX3 sales count as unmatched taxes when TypeName is empty after
             // UpdateTaxesNames.
-            var notMatchedTax = data.SelectMany(d => d.GndSaleList.Where(s => (int)s.Type == 2 || (int)s.Type == 33 || (int)s.Type == 36)).Count(t => string.IsNullOrEmpty(t.TypeName));
+            var notMatchedTax = data.SelectMany(d => d.GndSaleList.Where(s => (int)s.Type == SaleType.TAXINFO || (int)s.Type == SaleType.ADDTAX || (int)s.Type == SaleType.TAX3)).Count(t => string.IsNullOrEmpty(t.TypeName));
             if (notMatchedTax > 0)
             {
                 GndLogMessage.TaxLog.Append($"TAX.dbf {notMatchedTax} NotMatched;");
@@ -383,9 +382,9 @@ namespace AlohaRelay.Services.GNDService
                 GndLogMessage.ItemLog.Append($"ITM.dbf {notMatchedItem} NotMatched;");
             }
 
-            // Sale types 5 and 6 with an empty TypeName are reported under GndSale, not under CMP
+            // COMP and PROMO sales with an empty TypeName are reported under GndSale, not under CMP
             // or PRO.
-            var notMatchedPromotions = data.SelectMany(d => d.GndSaleList).Where(s => (int)s.Type == 5 || (int)s.Type == 6).Count(s => string.IsNullOrEmpty(s.TypeName));
+            var notMatchedPromotions = data.SelectMany(d => d.GndSaleList).Where(s => (int)s.Type == SaleType.COMP || (int)s.Type == SaleType.PROMO).Count(s => string.IsNullOrEmpty(s.TypeName));
             if (notMatchedPromotions > 0)
             {
                 GndLogMessage.GndSaleLog.Append($"GndSale.dbf {notMatchedPromotions} NotMatched;");
@@ -417,7 +416,7 @@ namespace AlohaRelay.Services.GNDService
             }
             // The second Distinct removes ids that appear in both tables. Each Distinct above only
             // removes repeats within a single table.
-            ids = ids.Select(x => x).Distinct().ToList();
+            ids = ids.Distinct().ToList();
             // Id 0 is dropped, so rows carrying check 0 never form a bundle of their own.
             ids.RemoveAll(x => x == 0);
 

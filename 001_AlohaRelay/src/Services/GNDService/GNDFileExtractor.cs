@@ -55,9 +55,9 @@ namespace AlohaRelay.Services.GNDService
         {
             // The local copy always goes under the application base directory, not the working
             // directory, so a service started from another folder still finds it.
-            string destFinal = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"AlohaRelay\dbf\Gnd");
-            _gndConnString = String.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=dBASE IV;", destFinal);
-            if (Directory.Exists(destFinal))
+            string destinationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"AlohaRelay\dbf\Gnd");
+            _gndConnString = String.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=dBASE IV;", destinationPath);
+            if (Directory.Exists(destinationPath))
             {
                 // The collect and finalizer wait let unreleased OLE DB handles from an earlier
                 // read close their hold on the files before the folder is deleted.
@@ -65,20 +65,20 @@ namespace AlohaRelay.Services.GNDService
                 GC.WaitForPendingFinalizers();
                 // Deleting the folder first means files left from the previous day cannot mix with
                 // the current set.
-                Directory.Delete(destFinal, true);
+                Directory.Delete(destinationPath, true);
             }
             
-            Directory.CreateDirectory(destFinal);
+            Directory.CreateDirectory(destinationPath);
             // Matching is a case-insensitive substring test, so a name like "xgndsale.dbf" also
             // matches. A duplicate entry in the list copies nothing twice.
             var sourceFiles =
                 Directory.GetFiles(sourcePath)
-                         .Where(f => _fileNamesToCopy.Any(f1 => f.ToLower().Contains(f1)));
+                         .Where(f => _fileNamesToCopy.Any(name => f.ToLower().Contains(name)));
 
             foreach (var file in sourceFiles)
             {
                 var fileName = Path.GetFileName(file);
-                File.Copy(file, Path.Combine(destFinal, fileName), true);
+                File.Copy(file, Path.Combine(destinationPath, fileName), true);
             }
         }
 
@@ -96,7 +96,7 @@ namespace AlohaRelay.Services.GNDService
             // The requested name is lower-cased and given the extension, so "Emp" becomes
             // "emp.dbf" to match the list.
             fileName = fileName.ToLower() + ".dbf";
-            string destFinal = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"AlohaRelay\dbf\Gnd");
+            string destinationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"AlohaRelay\dbf\Gnd");
             string fileNameToCopy = _fileNamesToCopy.FirstOrDefault(f => f == fileName);
 
             // A name that is not in the list is ignored silently, with no copy and no error.
@@ -114,7 +114,7 @@ namespace AlohaRelay.Services.GNDService
                     if (!String.IsNullOrEmpty(sourceFile))
                     {
                         string file = Path.GetFileName(sourceFile);
-                        File.Copy(sourceFile, Path.Combine(destFinal, file), true);
+                        File.Copy(sourceFile, Path.Combine(destinationPath, file), true);
                     }
                     // The wait also runs after a successful copy, so a found file still costs one
                     // second.
@@ -178,7 +178,7 @@ namespace AlohaRelay.Services.GNDService
         }
 
         /// <summary>
-        /// We needs individual approach to cell data recieving because of strange handling of nulls in OldDBReader
+        /// We needs individual approach to cell data recieving because of strange handling of nulls in OleDbDataReader
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <param name="fields"></param>
@@ -188,13 +188,13 @@ namespace AlohaRelay.Services.GNDService
             // map twice would replace it.
             if (Mapper.FindTypeMapFor<IDataReader, T>() == null)
             {
-                IMappingExpression<IDataReader, T> exp = Mapper.CreateMap<IDataReader, T>();
+                IMappingExpression<IDataReader, T> mapping = Mapper.CreateMap<IDataReader, T>();
 
                 foreach (string field in fields)
                 {
                     // The loop variable is captured per iteration in C# 5 and later foreach, so
                     // each member reads its own column.
-                    exp.ForMember(field, m => m.MapFrom(dr => GetField(dr, field)));
+                    mapping.ForMember(field, m => m.MapFrom(dr => GetField(dr, field)));
                 }
             }
         }

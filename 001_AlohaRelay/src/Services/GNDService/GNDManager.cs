@@ -25,11 +25,11 @@ namespace AlohaRelay.Services.GNDService
         /// event lets the worker dequeue one path.
         /// </summary>
         private readonly LockedQueue<string> pathsQueue;
-        private GNDDatabase GNDDatabase;
+        private GNDDatabase gndDatabase;
         private IFileExtractor fileExtractor;
         private AutoResetEvent handleNewFilesEvent;
         private static readonly ILogger _logger = LogManager.GetCurrentClassLogger();
-        private EventAggregator EventAggregator = EventAggregator.Instance;
+        private EventAggregator eventAggregator = EventAggregator.Instance;
         private string mainDirectory;
         /// <summary>
         /// A day folder only counts as ready when this marker file exists in it.
@@ -55,10 +55,10 @@ namespace AlohaRelay.Services.GNDService
 
         public void Dispose()
         {
-            EventAggregator.UnSubscribe<DbfFilesInfo>(subscriptionForNewFiles);
-            EventAggregator.UnSubscribe<SynchRequiredInfo>(subscriptionForSynch);
+            eventAggregator.UnSubscribe<DbfFilesInfo>(subscriptionForNewFiles);
+            eventAggregator.UnSubscribe<SynchRequiredInfo>(subscriptionForSynch);
 
-            GNDDatabase?.Dispose();
+            gndDatabase?.Dispose();
 
             fileExtractor = null;
         }
@@ -84,7 +84,7 @@ namespace AlohaRelay.Services.GNDService
             PreparePastDaysPaths();
 
             fileExtractor = new GNDFileExtractor();
-            GNDDatabase = new GNDDatabase(fileExtractor, AlohaRelayConfiguration.Instance.ForceRelayReceivedOn);
+            gndDatabase = new GNDDatabase(fileExtractor, AlohaRelayConfiguration.Instance.ForceRelayReceivedOn);
 
 
             SubscribeForNewFiles();
@@ -93,7 +93,7 @@ namespace AlohaRelay.Services.GNDService
 
         private void SubscribeForNewFiles()
         {
-            subscriptionForNewFiles = EventAggregator.Subscribe<DbfFilesInfo>(TryAddDirectory);
+            subscriptionForNewFiles = eventAggregator.Subscribe<DbfFilesInfo>(TryAddDirectory);
         }
 
         /// <summary>
@@ -118,9 +118,7 @@ namespace AlohaRelay.Services.GNDService
             // Both year-day-month and year-month-day orders are accepted. An ambiguous name such
             // as 20240102 parses under either one.
             string[] formats = { "yyyyMMdd", "yyyyddMM" };
-            DateTime unused;
-
-            return DateTime.TryParseExact(directoryName, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out unused) ? true : false;
+            return DateTime.TryParseExact(directoryName, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out _);
         }
 
         /// <summary>
@@ -135,7 +133,7 @@ namespace AlohaRelay.Services.GNDService
 
         private void SubscribeForSynch()
         {
-            subscriptionForSynch = EventAggregator.Subscribe<SynchRequiredInfo>(VerifySynchRequired);
+            subscriptionForSynch = eventAggregator.Subscribe<SynchRequiredInfo>(VerifySynchRequired);
         }
 
         private void VerifySynchRequired(SynchRequiredInfo synchRequiredInfo)
@@ -152,10 +150,10 @@ namespace AlohaRelay.Services.GNDService
         public void HandleNewFilesEvent()
         {
             // A wake-up with nothing queued, such as a second Set for one path, reads nothing.
-            if (pathsQueue.TryDequeue(out var path) && GNDDatabase.ReadData(path))
+            if (pathsQueue.TryDequeue(out var path) && gndDatabase.ReadData(path))
             {
                 _logger.Info("Gnd data succesfully read");
-                SendData(GNDDatabase.GetDataToSend());
+                SendData(gndDatabase.GetDataToSend());
             }
 
             // Only one Set is issued per call, so remaining paths are handled one call at a time.
@@ -176,7 +174,7 @@ namespace AlohaRelay.Services.GNDService
             {
                 foreach (var transaction in dataToSend)
                 {
-                    EventAggregator.Publish<IMessage>(transaction);
+                    eventAggregator.Publish<IMessage>(transaction);
                 }
             }
 
@@ -186,13 +184,13 @@ namespace AlohaRelay.Services.GNDService
         {
             int daysToProcess;
 
-            var lastSynchonizationDatetime = LoadSynchDate();
-            if(lastSynchonizationDatetime != DateTime.MinValue)
+            var lastSynchronizationDateTime = LoadSynchDate();
+            if(lastSynchronizationDateTime != DateTime.MinValue)
             {
                 // The minus one skips the synchronised day itself. For example, with the last sync
                 // three days ago, Days is 3, two past days are added, and the loop also includes
                 // today.
-                daysToProcess = (DateTime.Now - lastSynchonizationDatetime).Days - 1;
+                daysToProcess = (DateTime.Now - lastSynchronizationDateTime).Days - 1;
                 var daysMax = AlohaRelayConfiguration.Instance.GNDRetrieveFilesPastDaysMax;
                 if (daysToProcess > daysMax)
                 {
@@ -213,9 +211,9 @@ namespace AlohaRelay.Services.GNDService
 
             // The time of day is kept, so every date from earlier through today is visited,
             // including today.
-            for (var index = earlier; index <= now; index = index.AddDays(1))
+            for (var day = earlier; day <= now; day = day.AddDays(1))
             {
-                var directoryName = Path.Combine(mainDirectory, index.ToString("yyyyMMdd"));
+                var directoryName = Path.Combine(mainDirectory, day.ToString("yyyyMMdd"));
                 // The result is discarded. The call only throws if the formatted name fails to
                 // parse back.
                 DateTime.ParseExact(Path.GetFileName(directoryName), "yyyyMMdd", CultureInfo.InvariantCulture);
@@ -234,7 +232,7 @@ namespace AlohaRelay.Services.GNDService
 
         public void SynchronizeDataDate()
         {
-            SaveSynchDate(GNDDatabase.GetDataDate());
+            SaveSynchDate(gndDatabase.GetDataDate());
         }
 
         private static void SaveSynchDate(DateTime synchDate)

@@ -95,7 +95,7 @@ namespace AlohaRelay.Model.Dbf.Data
             XmlWriterSettings xmlWriterSettings = new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true };
 
             using (var writer = doc.CreateWriter())
-            using (XmlWriter xw = XmlWriter.Create(writer, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }))
+            using (XmlWriter xw = XmlWriter.Create(writer, xmlWriterSettings))
             {
                 // Writes straight to the document writer, so the indenting settings of xw have no
                 // effect on the result.
@@ -144,14 +144,14 @@ namespace AlohaRelay.Model.Dbf.Data
 
         public void UpdateProductNames(List<ITM> itemDict)
         {
-            foreach (var gndLine in GndItemList)
+            foreach (var gndItem in GndItemList)
             {
                 // Items with no match keep their current ItemDetails; unlike the tender and name
                 // lookups, a null itemDict throws.
-                var item = itemDict.FirstOrDefault(i => i.Id.EqualTo(gndLine.Item));
+                var item = itemDict.FirstOrDefault(i => i.Id.EqualTo(gndItem.Item));
                 if (item!=null)
                 {
-                    gndLine.ItemDetails = new ItemDetails
+                    gndItem.ItemDetails = new ItemDetails
                     {
                         ItemChitName = item.ChitName,
                         ItemLongName = item.LongName,

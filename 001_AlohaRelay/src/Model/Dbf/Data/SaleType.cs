@@ -1,3 +1,5 @@
+using AlohaRelay.Model.Dbf.Enums;
+
 namespace AlohaRelay.Model.Dbf.Data
 {
     /// <summary>
@@ -5,12 +7,12 @@ namespace AlohaRelay.Model.Dbf.Data
     /// </summary>
     public static class SaleType
     {
-        public const double SEAT = 31;
-        public const double ORDERMODE = 18;
-        public const double TAXINFO = 2;
-        public const double ADDTAX = 33;
-        public const double TAX3 = 36;
-        public const double COMP = 5;
-        public const double PROMO = 6;
+        public const double SEAT = (int)GndSaleTypes.NET;
+        public const double ORDERMODE = (int)GndSaleTypes.ORDER_MODE_CHARGE;
+        public const double TAXINFO = (int)GndSaleTypes.EXCL_TAX;
+        public const double ADDTAX = (int)GndSaleTypes.INCL_TAX;
+        public const double TAX3 = (int)GndSaleTypes.TAX_REFUND;
+        public const double COMP = (int)GndSaleTypes.COMP;
+        public const double PROMO = (int)GndSaleTypes.PROMO;
     }
 }
