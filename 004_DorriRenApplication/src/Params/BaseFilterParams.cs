@@ -22,9 +22,9 @@ namespace DorriRen.Application.Params
         /// </summary>
         public override string ToString()
         {
-            var x = this.GetType().GetProperties();
+            var properties = this.GetType().GetProperties();
             var sb = new StringBuilder().Append("[ ");
-            x.ToList().ForEach(p => { sb.Append($"{p.Name} : {p.GetValue(this) ?? "NULL"}; "); });
+            properties.ToList().ForEach(p => { sb.Append($"{p.Name} : {p.GetValue(this) ?? "NULL"}; "); });
             sb.Append("]");
 
             return sb.ToString();
