@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DorriRen.Application.Logging;
+using DorriRen.Common.Constants;
 using DorriRen.Domain.Entities;
 using DorriRen.Domain.Repositories;
 using Dapper;
@@ -21,7 +22,7 @@ namespace DorriRen.Infrastructure.Repositories
         /// In seconds, for each batch command.
         /// </summary>
         private const int CommandTimeout = 60;
-        private const string TableName = "[IN]._RawData";
+        private const string TableName = TableNames.InRawData;
 
         public async Task StoreLogsInDatabase(IEnumerable<LogModel> logs, bool overwriteUtcInDatabase = false)
         {
@@ -41,9 +42,9 @@ namespace DorriRen.Infrastructure.Repositories
                     foreach (var partition in partitions)
                     {
                         var parameters = new DynamicParameters();
-                        var result = SetInsertCommand(partition, parameters, overwriteUtcInDatabase);
+                        var insertCommand = SetInsertCommand(partition, parameters, overwriteUtcInDatabase);
 
-                        await ExecuteAsync(result, parameters, CommandTimeout);
+                        await ExecuteAsync(insertCommand, parameters, CommandTimeout);
                     }
 
                     transaction.Complete();
@@ -100,7 +101,7 @@ namespace DorriRen.Infrastructure.Repositories
 
         private Dictionary<int, IEnumerable<LogModel>> CreateLogsPartitions(IEnumerable<LogModel> logs)
         {
-            var splittedLogs = new Dictionary<int, IEnumerable<LogModel>>();
+            var partitions = new Dictionary<int, IEnumerable<LogModel>>();
             // Rounds up so a partial final batch is kept; e.g. 450 logs give 3 partitions of 200,
             // 200 and 50. Zero logs give no partitions and no INSERT.
             var partitionsCount = (int)Math.Ceiling(logs.Count() / (double)InsertPartitionSize);
@@ -108,10 +109,10 @@ namespace DorriRen.Infrastructure.Repositories
             for (int i = 0; i < partitionsCount; i++)
             {
                 var logsPartition = logs.Skip(i * InsertPartitionSize).Take(InsertPartitionSize);
-                splittedLogs.Add(i, logsPartition);
+                partitions.Add(i, logsPartition);
             }
 
-            return splittedLogs;
+            return partitions;
         }
     }
 }

@@ -96,8 +96,7 @@ namespace DorriRen.Infrastructure.Services
                 var logColumns = log.Split('|');
                 // Column 0 is the timestamp and column 1 the payload; any text after a second '|'
                 // is dropped.
-                var model = new LogModel(++index, "localhost", logColumns[1], DateTime.Parse(logColumns[0]));
-                yield return model;
+                yield return new LogModel(++index, "localhost", logColumns[1], DateTime.Parse(logColumns[0]));
             }
         }
     }

@@ -72,8 +72,7 @@ namespace DorriRen.Infrastructure.Services
                 {
                     // OriginalDate is treated as local time in the given zone, identified by its
                     // StandardName, and converted to UTC.
-                    var result = MultiTimeZoneConverter.ConvertFromLocalToUtc(log.OriginalDate, timezone.StandardName, TimeZoneKind.Windows);
-                    log.CreatedOn = result;
+                    log.CreatedOn = MultiTimeZoneConverter.ConvertFromLocalToUtc(log.OriginalDate, timezone.StandardName, TimeZoneKind.Windows);
                 }
             }
 
