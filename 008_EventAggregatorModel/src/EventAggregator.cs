@@ -57,11 +57,11 @@ namespace EventAggregatorModel
             if (subscribers.ContainsKey(t))
             {
                 // The iteration through a copied collection fixes the Unsubscribe bug where you cannot modifyt the collection at the same time as iterating
-                foreach (var sub in new System.Collections.Generic.List<Subscription<T>>(subscribers[t].Cast<Subscription<T>>()))
+                foreach (var subscription in new System.Collections.Generic.List<Subscription<T>>(subscribers[t].Cast<Subscription<T>>()))
                 {
                     // A handler that throws stops delivery to the remaining subscribers and
                     // propagates to the publisher.
-                    sub.Action(message);
+                    subscription.Action(message);
                 }
             }
         }

@@ -9,14 +9,14 @@ namespace EventAggregatorModel
     public class Subscription<T> : IDisposable where T : IEventAggregatorItem
     {
         public Action<T> Action { get; private set; }
-        private readonly EventAggregator EventAggregator;
+        private readonly EventAggregator eventAggregator;
         private bool isDisposed = false;
 
 
         public Subscription(Action<T> action, EventAggregator eventAggregator)
         {
             this.Action = action;
-            this.EventAggregator = eventAggregator;
+            this.eventAggregator = eventAggregator;
         }
         /// <summary>
         /// Finalizer to make sure the resources get disposed in case the consumer of this library does not use the using statement
@@ -35,7 +35,7 @@ namespace EventAggregatorModel
         public void Dispose()
         {
             // Calling Dispose again just repeats a harmless Remove.
-            this.EventAggregator.UnSubscribe<T>(this);
+            this.eventAggregator.UnSubscribe<T>(this);
             isDisposed = true;
         }
     }
