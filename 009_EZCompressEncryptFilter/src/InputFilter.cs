@@ -126,7 +126,7 @@ namespace EZCompressEncryptFilter
 						data=ZipWrapper.DeCompress(data,"prisaZaMsg");
 
 						unpackedSize=data.Length;
-						if (packedSize>0) Log("Incomming data compressed "+((double)unpackedSize/(double)packedSize).ToString("N2")+"x");
+						if (packedSize>0) Log("Incomming data compressed "+((double)unpackedSize/packedSize).ToString("N2")+"x");
 					}
 					catch (Exception err)
 					{
@@ -141,11 +141,11 @@ namespace EZCompressEncryptFilter
 			
 				//=========================================== [MESSAGE ASSIGNMENT]
 				//As of this point we should have a SOAP message in a byte array format.
-				XmlElement b = envelope.CreateBody();
+				XmlElement body = envelope.CreateBody();
 
 				try
 				{
-					b.InnerXml=Encoding.UTF8.GetString(data);
+					body.InnerXml=Encoding.UTF8.GetString(data);
 				}
 				catch (Exception err)
 				{
@@ -182,22 +182,22 @@ namespace EZCompressEncryptFilter
 
 			XmlNode customElem=headerElems[0];
 
-			XmlAttribute z=customElem.Attributes[Consts.IsZippedFlag];
+			XmlAttribute attribute=customElem.Attributes[Consts.IsZippedFlag];
 					
-			if (z==null)
+			if (attribute==null)
 			{
 				return false;
 			}
 
-			compressed = (z.Value.Equals("1"));
-			z = customElem.Attributes[Consts.IsEncryptedFlag];
+			compressed = (attribute.Value.Equals("1"));
+			attribute = customElem.Attributes[Consts.IsEncryptedFlag];
 						
-			if (z==null)
+			if (attribute==null)
 			{
 				return false;
 			}
 			
-			encrypted = (z.Value.Equals("1"));
+			encrypted = (attribute.Value.Equals("1"));
 
 			return true;
 

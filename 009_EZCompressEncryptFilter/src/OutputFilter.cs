@@ -116,7 +116,7 @@ namespace EZCompressEncryptFilter
 						}
 
 						//log compression ratio
-						if (sizeOut>0) Log("Outgoing data compressed "+((double)sizeIn/(double)sizeOut).ToString("N2")+"x");
+						if (sizeOut>0) Log("Outgoing data compressed "+((double)sizeIn/sizeOut).ToString("N2")+"x");
 					}
 					else 
 					{
@@ -146,15 +146,15 @@ namespace EZCompressEncryptFilter
 					headerElem.AppendChild(CreateCustomHeader(headerElem, compress, encrypt));
 
 					//Attach body data (compressed/encrypted or not)
-					Attachment att=new Attachment("APPLICATION/OCTET-STREAM", new System.IO.MemoryStream(data));
-					envelope.Context.Attachments.Add(att);
+					Attachment attachment=new Attachment("APPLICATION/OCTET-STREAM", new System.IO.MemoryStream(data));
+					envelope.Context.Attachments.Add(attachment);
 
 					//Re-create new (cleared) body element
-					XmlElement w=envelope.CreateBody();
-					w.RemoveAll();
+					XmlElement body=envelope.CreateBody();
+					body.RemoveAll();
 
 					//Set the body to be adressed in this process by the WSE toolkit.
-					envelope.SetBodyObject(w);							
+					envelope.SetBodyObject(body);							
 				}
 			} 
 			catch (Exception err)
