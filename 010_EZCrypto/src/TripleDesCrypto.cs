@@ -48,14 +48,14 @@ namespace EZCrypto
         /// <summary>
         /// Set the init vector
         /// </summary>
-        /// <param name="InitVector">
+        /// <param name="initVector">
         /// Initvector can have 8 byte length only
         /// </param>
-        private void setIV(string InitVector) {
+        private void setIV(string initVector) {
             IV = new byte[16];
             for (int i = 0; i < 16; i++)
                 IV[i] = 0x00;
-            System.Text.Encoding.UTF8.GetBytes(InitVector).CopyTo(IV, 0);
+            System.Text.Encoding.UTF8.GetBytes(initVector).CopyTo(IV, 0);
         }
         /// <summary>
         /// Default Init Vector
@@ -100,17 +100,17 @@ namespace EZCrypto
         {
             using FileStream fin = new FileStream(inFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             using FileStream fout = new FileStream(outFilePath, FileMode.Create, FileAccess.Write, FileShare.Read);
-            byte[] bin = new byte[100];
-            long rdlen = 0;
-            long totlen = fin.Length;
+            byte[] buffer = new byte[100];
+            long bytesRead = 0;
+            long totalLength = fin.Length;
             int len;
             TripleDESCryptoServiceProvider tripleDes = new TripleDESCryptoServiceProvider();
             CryptoStream encStream = new CryptoStream(fout, tripleDes.CreateEncryptor(encKey, IV), CryptoStreamMode.Write);
-            while (rdlen < totlen)
+            while (bytesRead < totalLength)
             {
-                len = fin.Read(bin, 0, 100);
-                encStream.Write(bin, 0, len);
-                rdlen = rdlen + len;
+                len = fin.Read(buffer, 0, buffer.Length);
+                encStream.Write(buffer, 0, len);
+                bytesRead = bytesRead + len;
             }
             encStream.Close();
             fin.Close();
@@ -118,10 +118,8 @@ namespace EZCrypto
         }
         public string Encrypt(string inString)
         {
-            string outString;
             MemoryStream enc = Encrypt(System.Text.Encoding.UTF8.GetBytes(inString));
-            outString = Convert.ToBase64String(enc.ToArray());
-            return outString;
+            return Convert.ToBase64String(enc.ToArray());
         }
         /// <summary>
         /// Decryption routines
@@ -132,10 +130,10 @@ namespace EZCrypto
         { 
             TripleDES tripleDes = new TripleDESCryptoServiceProvider();
             MemoryStream outStream = new MemoryStream();
-            CryptoStream encStream = new CryptoStream(outStream, tripleDes.CreateDecryptor(encKey, IV), CryptoStreamMode.Write);
-            encStream.Write(inStream.ToArray(), 0, inStream.ToArray().Length);
-            encStream.FlushFinalBlock();
-            encStream.Close();
+            CryptoStream decStream = new CryptoStream(outStream, tripleDes.CreateDecryptor(encKey, IV), CryptoStreamMode.Write);
+            decStream.Write(inStream.ToArray(), 0, inStream.ToArray().Length);
+            decStream.FlushFinalBlock();
+            decStream.Close();
             return outStream;
         }
         public MemoryStream Decrypt(byte[] inData, int index, int count) {
@@ -148,28 +146,26 @@ namespace EZCrypto
         {
             using FileStream fin = new FileStream(inFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             using FileStream fout = new FileStream(outFilePath, FileMode.Create, FileAccess.Write, FileShare.Read);
-            byte[] bin = new byte[100];
-            long rdlen = 0;
-            long totlen = fin.Length;
+            byte[] buffer = new byte[100];
+            long bytesRead = 0;
+            long totalLength = fin.Length;
             int len;
             TripleDES tripleDes = new TripleDESCryptoServiceProvider();
-            CryptoStream encStream = new CryptoStream(fout, tripleDes.CreateDecryptor(encKey, IV), CryptoStreamMode.Write);
-            while (rdlen < totlen)
+            CryptoStream decStream = new CryptoStream(fout, tripleDes.CreateDecryptor(encKey, IV), CryptoStreamMode.Write);
+            while (bytesRead < totalLength)
             {
-                len = fin.Read(bin, 0, 100);
-                encStream.Write(bin, 0, len);
-                rdlen = rdlen + len;
+                len = fin.Read(buffer, 0, buffer.Length);
+                decStream.Write(buffer, 0, len);
+                bytesRead = bytesRead + len;
             }
-            encStream.Close();
+            decStream.Close();
             fin.Close();
             fout.Close();
         }
         public string Decrypt(string inString)
         {
-            string outString;
-            MemoryStream enc = Decrypt(Convert.FromBase64String(inString));
-            outString = System.Text.Encoding.UTF8.GetString(enc.ToArray());
-            return outString;
+            MemoryStream dec = Decrypt(Convert.FromBase64String(inString));
+            return System.Text.Encoding.UTF8.GetString(dec.ToArray());
         }
         public byte[] DecryptToByte(byte[] inData)
         {
