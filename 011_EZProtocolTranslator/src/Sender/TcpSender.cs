@@ -100,7 +100,7 @@ namespace EZProtocolTranslator.Sender
                 base.Connect(target);
                 try
                 {
-                    if ((sock != null) && (sock != null))
+                    if (sock != null)
                     {
                         sock.Dispose();
                     }
