@@ -21,13 +21,11 @@ namespace PrisaZa.Log4NetExtenstions {
         /// </summary>
         public int Count {
             get {
-                var result = 0;
                 lock (_queueLock) {
                     // Count is a snapshot; another thread may change it before the caller acts on
                     // it.
-                    result = _queue.Count;
+                    return _queue.Count;
                 }
-                return result;
             }
         }
 

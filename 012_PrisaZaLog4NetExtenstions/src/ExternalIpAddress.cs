@@ -28,11 +28,11 @@ namespace PrisaZa.Log4NetExtenstions {
         static string ResolveIP() {
             var sourceAddress = ConfigurationManager.AppSettings["ExternalIPSourceAddress"];
             var parserRegex = ConfigurationManager.AppSettings["ExternalIPSourceParserRegex"];
-            var e = new ExternalIpAddressService {
+            var service = new ExternalIpAddressService {
                 CheckAt = sourceAddress,
                 ReponseParserRegex = parserRegex
             };
-            return e.Get();
+            return service.Get();
         }
     }
 }

@@ -27,10 +27,10 @@ namespace PrisaZa.Log4NetExtenstions.Appender {
 
                 // CommandText is placed after EXEC as given; the message goes only through the
                 // @LogMessage parameter.
-                var result = new WSDB2(ServiceConnectionString, String.Format("EXEC {0}", CommandText), WsTimeout, DbConnectionTimeout);
-                result.InitializeWSDataSet();
-                result.Parameters.Add(new WSDBParameter("@LogMessage", message, SqlDbType.VarChar, ParameterDirection.Input, 8000));
-                result.Execute();
+                var webService = new WSDB2(ServiceConnectionString, String.Format("EXEC {0}", CommandText), WsTimeout, DbConnectionTimeout);
+                webService.InitializeWSDataSet();
+                webService.Parameters.Add(new WSDBParameter("@LogMessage", message, SqlDbType.VarChar, ParameterDirection.Input, 8000));
+                webService.Execute();
 
             } catch (Exception e) {
 

@@ -39,9 +39,9 @@ namespace PrisaZa.Log4NetExtenstions.Filter {
                 throw new Exception("Key not found in dictionary.");
             }
 
-            var e = _events[checkSum];
-            if(e.IsThresholdReached()) {
-                e.Reset();
+            var eventInfo = _events[checkSum];
+            if(eventInfo.IsThresholdReached()) {
+                eventInfo.Reset();
                 return FilterDecision.Accept;
             }
             return FilterDecision.Deny;
