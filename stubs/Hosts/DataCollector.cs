@@ -1,4 +1,4 @@
-// Stand-in for the data-collector web service: the WSDB endpoint that 014's WSDB2 posts to. It decodes
+// Stand-in for the data-collector web service: the WSDB endpoint that EZWebserviceWrapper's WSDB2 posts to. It decodes
 // each request with the project's InputFilter, prints the command with its parameters, and answers the
 // output parameters: @StatusOutput names the controller given on its own command line.
 using System;

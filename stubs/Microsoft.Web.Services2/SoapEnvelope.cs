@@ -1,6 +1,6 @@
 // Stand-in for the WSE 2.0 SOAP host (Microsoft.Web.Services2): the envelope the filters work on,
 // its context with attachments, the filter base classes, and the framing that carries an envelope
-// with its attachments over HTTP between 014 and the data-collector stand-in.
+// with its attachments over HTTP between EZWebserviceWrapper and the data-collector stand-in.
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
